@@ -1,0 +1,10 @@
+namespace Rendario.Chess.CADB
+{
+    public interface IGameReader
+    {
+        void GameReset();
+        void GameAddStop();
+        void GameAddElement(Element e);
+    }
+
+}
