@@ -220,12 +220,12 @@ namespace Rendario.SocketLibrary
 			// stop server.
 			if(_socket != null && _listening)
 			{
+				_listening = false;
 				DisconnectAllSockets();
 				RemoveAllClientSocketEvents();
 				_connections.Clear();
 				_socket.Close();
 				_socket = null;
-				_listening = false;
 				_socket = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
 				RaiseServerShutDownEvent(this);
 			}
