@@ -140,10 +140,12 @@ namespace Rendario.Chess.CADB
 			sbyte[] res = new sbyte[128];
 
 			for( i=0; i<18; i++)
-				res[ list[i] & 0xff] = (sbyte)(list[i] >> 8);
+				if( (list[i] >> 8) != 0)
+					res[ list[i] & 0xff] = (sbyte)(list[i] >> 8);
 
 			for( i=18; i<36; i++)
-				res[ list[i] & 0xff] = (sbyte)(-(list[i] >> 8));
+				if( (list[i] >> 8) != 0)
+					res[ list[i] & 0xff] = (sbyte)(-(list[i] >> 8));
 
 			return res;	
 		}

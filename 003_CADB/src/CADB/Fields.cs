@@ -113,7 +113,11 @@ namespace Rendario.Chess.CADB
 
 		public Field( FieldInfo fi)
 		{
-			FieldInfo tfi = ( FieldInfo) fi.Clone();
+			Type = fi.Type;
+			sMeaning = fi.sMeaning;
+			Flags = fi.Flags;
+			SubType = fi.SubType;
+			Param = fi.Param;
 
 			SetUndefined();
         }

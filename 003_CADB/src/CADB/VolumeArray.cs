@@ -158,7 +158,7 @@ namespace Rendario.Chess.CADB
 		public override byte ReadByte()
 		{
 			byte[] b= new byte[1];
-			br.ReadBytesTo(b, 0, 1);
+			ReadBytesTo(b, 0, 1);
 
 			return b[0];
 		}

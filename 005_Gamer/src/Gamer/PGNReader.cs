@@ -119,9 +119,9 @@ namespace Rendario.Chess.Gamer
 
 			// read game from body
 			ErrorType err;
-			if (tags.ContainsKey("fen"))
+			if (tags.ContainsKey("FEN"))
 			{
-				LoadFEN(tags["fen"]);
+				LoadFEN(tags["FEN"]);
 				err = ReadPGNBodyFromReader(sr, true);
 			}
 			else

@@ -47,4 +47,14 @@ namespace Rendario.Chess.Gamer
 			}
 		}
 	}
+
+	/// <summary>
+	/// Check, mate and stalemate flags of Move.EPiece.
+	/// </summary>
+	public enum RMoveMate
+	{
+		Stalemate = 0x10,
+		Check = 0x20,
+		Mate = 0x30
+	}
 }

@@ -48,13 +48,13 @@ namespace Rendario.Chess.Gamer
 				GenLongFigureMoves(cell, type);
 			else switch(type)
 			{
-				case GeneratorConsts.PAWN:
+				case Figures.Pawn:
 					GenPawnMoves(cell);
 					break;
-				case GeneratorConsts.KNIGHT:
+				case Figures.Knight:
 					GenKnightMoves(cell);
 					break;
-				case GeneratorConsts.KING:
+				case Figures.King:
 					GenKingMoves(cell);
 					break;
 			}
@@ -74,7 +74,7 @@ namespace Rendario.Chess.Gamer
 			int dir;
 			byte c;
 			
-			if (player == GeneratorConsts.WHITE) dir=1;
+			if (player == PlayerColor.White) dir=1;
 			else dir=-1;
 			for (int i=0; i<GeneratorConsts.PawnAttackDirections.Length; i++)
 			{
@@ -82,7 +82,7 @@ namespace Rendario.Chess.Gamer
 				if ((sqr & 0x88)==0)
 				{
 					c = board[sqr];
-					if (c != 32 && c == EnemyFigure(GeneratorConsts.PAWN))
+					if (c != 32 && c == EnemyFigure(Figures.Pawn))
 						return true;
 				}
 			}
@@ -92,7 +92,7 @@ namespace Rendario.Chess.Gamer
 				if ((sqr & 0x88)==0)
 				{
 					c = board[sqr];
-					if (c != 32 && c == EnemyFigure(GeneratorConsts.KNIGHT))
+					if (c != 32 && c == EnemyFigure(Figures.Knight))
 						return true;
 				}
 			}
@@ -117,7 +117,7 @@ namespace Rendario.Chess.Gamer
 						int dirh = GeneratorConsts.DirectionsH[type];
 
 						if (dirl<0 || dirh<0) break;
-						if (type == GeneratorConsts.KING && cnt>1) break;
+						if (type == Figures.King && cnt>1) break;
 
 						for (int j=dirl; j<=dirh; j++)
 						{
@@ -182,7 +182,7 @@ namespace Rendario.Chess.Gamer
 		{
 			byte sqr = place[15 + 16 * player];
 			byte type = (byte)(piece[15 + 16 * player] & 0x07);
-			if (type != GeneratorConsts.KING) return false;
+			if (type != Figures.King) return false;
 			return IsSqAttacked(sqr);
 		}
 
@@ -191,7 +191,7 @@ namespace Rendario.Chess.Gamer
 			int start = 0;
 			int end = 16;
 			
-			if (color == GeneratorConsts.BLACK)
+			if (color == PlayerColor.Black)
 			{
 				start += 16;
 				end += 16;
@@ -214,9 +214,9 @@ namespace Rendario.Chess.Gamer
 		{
 			byte pc = (byte)(15 + 16 * pl);
 			
-			if ((piece[pc] & 0x07) != GeneratorConsts.KING) return false;
+			if ((piece[pc] & 0x07) != Figures.King) return false;
 
-			return IsSqAttacked(place[pc], (byte)(1-pl), GeneratorConsts.KING);
+			return IsSqAttacked(place[pc], (byte)(1-pl), Figures.King);
 		}
 
 		public bool HasMaterialToMate(byte pl, bool mustForce)
@@ -241,19 +241,20 @@ namespace Rendario.Chess.Gamer
 			for (int i=0; i<32; i++)
 			{
 				byte type = (byte)(piece[i] & 0x0F);
-				if (type == GeneratorConsts.PAWN || type == GeneratorConsts.ROOK ||
-					type == GeneratorConsts.QUEEN)
+				if (type == Figures.UncastlingRook) type = Figures.Rook;
+				if (type == Figures.Pawn || type == Figures.Rook ||
+					type == Figures.Queen)
 				{
-                    if ((piece[i] >> 4 == 0) == (pl == GeneratorConsts.WHITE) )
+                    if ((piece[i] >> 4 == 0) == (pl == PlayerColor.White) )
 						return true;
                     else
                     {
                         BlackPiece = true;
-                        WhitePiece = WhitePiece || (type != GeneratorConsts.QUEEN);
-                        AnyPiece = AnyPiece || ((type != GeneratorConsts.ROOK) && (type != GeneratorConsts.QUEEN));
-                        if (type == GeneratorConsts.PAWN)
+                        WhitePiece = WhitePiece || (type != Figures.Queen);
+                        AnyPiece = AnyPiece || ((type != Figures.Rook) && (type != Figures.Queen));
+                        if (type == Figures.Pawn)
                         {	// colored pawns have colored promote square
-                            if (place[i] % 2 == 1 == (pl == GeneratorConsts.BLACK))
+                            if (place[i] % 2 == 1 == (pl == PlayerColor.Black))
                             {
                                 WBpawnsOnB = true;
                             }
@@ -265,9 +266,9 @@ namespace Rendario.Chess.Gamer
                         }
                     }
 				}
-				if (type == GeneratorConsts.KNIGHT)
+				if (type == Figures.Knight)
 				{
-				    if ((piece[i] >> 4 == 0) == (pl == GeneratorConsts.WHITE))
+				    if ((piece[i] >> 4 == 0) == (pl == PlayerColor.White))
 				    {
 				        knightCount++;
 				    }
@@ -279,10 +280,10 @@ namespace Rendario.Chess.Gamer
 				        PawnOrKnight = true;
 				    }
 				}
-				else if (type == GeneratorConsts.BISHOP)
+				else if (type == Figures.Bishop)
 				{
 					bc = (place[i] & 7) + (place[i] >> 4);
-                    if ((piece[i] >> 4 == 0) == (pl == GeneratorConsts.WHITE))
+                    if ((piece[i] >> 4 == 0) == (pl == PlayerColor.White))
 					{
 						bishopCount++;
 						if (bc % 2 == 1) WhiteBishop = true;
@@ -344,7 +345,7 @@ namespace Rendario.Chess.Gamer
 			byte sqr, bsqr;
 			int dir, start; // current direction
 
-			if (player == GeneratorConsts.WHITE)
+			if (player == PlayerColor.White)
 			{
 				dir=1;
 				start=1;
@@ -512,7 +513,7 @@ namespace Rendario.Chess.Gamer
 			byte i, j;
 			byte p1, p2;
 
-			if ((board[from] & 15) == GeneratorConsts.KING)
+			if ((board[from] & 15) == Figures.King)
 			switch (to)
 			{  //black OO-O
 				case 118:
@@ -550,18 +551,18 @@ namespace Rendario.Chess.Gamer
 
 			// en passant move
 			if (to == enPassant && enPassant != 0 &&
-				(board[from] & 15)==GeneratorConsts.PAWN)
+				(board[from] & 15)==Figures.Pawn)
 			{
 				c=to;
-				if (player == GeneratorConsts.WHITE)
+				if (player == PlayerColor.White)
 				{
 					c-=16;
-					lastMove.target = (byte)(GeneratorConsts.PAWN+16);
+					lastMove.target = (byte)(Figures.Pawn+16);
 				}
 				else
 				{
 					c+=16;
-					lastMove.target = (byte)(GeneratorConsts.PAWN);
+					lastMove.target = (byte)(Figures.Pawn);
 				}
 				targetIndex = board[c+8];
 				targetCell = c;
@@ -670,7 +671,7 @@ namespace Rendario.Chess.Gamer
 
 			// unmove an en passant move
 			if (lastMove.to == enPassant && enPassant != 0 &&
-				(lastMove.figure & 15)==GeneratorConsts.PAWN)
+				(lastMove.figure & 15)==Figures.Pawn)
 			{
 				board[lastMove.from] = lastMove.figure;
 				board[lastMove.from+8]=board[lastMove.to+8];
@@ -684,7 +685,7 @@ namespace Rendario.Chess.Gamer
 			else
 
 				// unmove of castling move
-			if ((lastMove.figure & 15)==GeneratorConsts.KING &&
+			if ((lastMove.figure & 15)==Figures.King &&
 				Math.Abs(lastMove.from-lastMove.to)==2)
 			{
 				byte p1=board[lastMove.to+8];

@@ -111,7 +111,7 @@ namespace Rendario.Chess.Gamer
 				timeToReplace = this.LnGetEmbeddedCommand(j);
 				if (timeToReplace.Name == "clk")
 				{
-					timeToReplace[j] = timeStr;
+					timeToReplace[0] = Rendario.Utility.Utils.SecondsToString(time / 1000);
 					return res;
 				}
 			}
@@ -246,7 +246,7 @@ namespace Rendario.Chess.Gamer
 				if (c.Name == "clk")
 				{
 					string a = c.GetParam(0);
-					if (curMove % 2 == 1)
+					if ((LnCur + startPlayer) % 2 == 1)
 					{
 						wC = Rendario.Utility.Utils.StringToSeconds(a);
 						break;
@@ -267,7 +267,7 @@ namespace Rendario.Chess.Gamer
 				if (c.Name == "clk")
 				{
 					string a = c.GetParam(0);
-					if (curMove % 2 == 1)
+					if ((LnCur - 1 + startPlayer) % 2 == 1)
 					{
 						wC = Rendario.Utility.Utils.StringToSeconds(a);
 						break;

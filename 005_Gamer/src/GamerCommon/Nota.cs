@@ -54,7 +54,7 @@ namespace Rendario.Chess.Gamer
 					player=(byte)(1-player);
 
 					break;
-				case ElementType.StartVariant:
+				case ElementType.OpVar:
 					SaveState();
 
 					MS.Add(GeneratorConsts.OpenBracket);
@@ -63,7 +63,7 @@ namespace Rendario.Chess.Gamer
 
 					MaxCounter++;
 					break;
-				case ElementType.EndVariant:
+				case ElementType.ClVar:
 					MS.Add(GeneratorConsts.CloseBracket);
 
 					Ant.Add(null);
@@ -71,12 +71,12 @@ namespace Rendario.Chess.Gamer
 					MaxCounter++;
 					LoadState();
 					break;
-				case ElementType.Comment:
+				case ElementType.Text:
 					byte type=(byte)e.text[0];
 					string comment=e.text.Substring(1);
 					AntAddComment(MaxCounter,type,comment);
 					break;
-				case ElementType.SetPosition:
+				case ElementType.Position:
 					VPutPosition(e);
 					break;
 

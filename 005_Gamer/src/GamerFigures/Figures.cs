@@ -68,6 +68,10 @@ namespace Rendario.Chess.Gamer
 	    /// Белая ладья, которая не рокировалась
 	    /// </summary>
 	    public const byte WUncastlingRook = 0x7;
+	    /// <summary>
+	    /// Белая пешка в списке фигур генератора (FirstSquare/LastSquare[8])
+	    /// </summary>
+	    public const byte WTruePawn    = 0x8;
 
 	    /// <summary>
 	    /// Черная пешка. Фигура с цветом
@@ -97,6 +101,10 @@ namespace Rendario.Chess.Gamer
 	    /// Черная ладья, которая не рокировалась
 	    /// </summary>
 	    public const byte BUncastlingRook = 0x17;
+	    /// <summary>
+	    /// Черная пешка в списке фигур генератора (FirstSquare/LastSquare[8])
+	    /// </summary>
+	    public const byte BTruePawn    = 0x18;
 
 	    /// <summary>
 	    /// Клетка, не содержащая фигуру, но недоступная для хода ни одной фигуре

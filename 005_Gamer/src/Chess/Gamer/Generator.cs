@@ -128,12 +128,12 @@ namespace Rendario.Chess.Gamer
 			for (int i = 0; i < 128; i++)
 				if ((i & 0x88) == 0)
 				{
-					if (board[i] != Figures.Border) board[i] = Figures.Empty;
+					if (board[i] != Figures.Obstacle) board[i] = Figures.Empty;
 				}
 				else board[i] = Figures.Empty;
 
-			if ((piece[13] == Figures.WhiteTrueRook && place[13] != 0) ||
-				(piece[12] == Figures.WhiteTrueRook && place[12] != 0x07))
+			if ((piece[13] == Figures.WUncastlingRook && place[13] != 0) ||
+				(piece[12] == Figures.WUncastlingRook && place[12] != 0x07))
 			{
 				byte swap = place[13];
 				place[13] = place[12];
@@ -143,8 +143,8 @@ namespace Rendario.Chess.Gamer
 				piece[12] = swap;
 			}
 
-			if ((piece[29] == Figures.BlackTrueRook && place[29] != 0x70) ||
-				(piece[28] == Figures.BlackTrueRook && place[28] != 0x77))
+			if ((piece[29] == Figures.BUncastlingRook && place[29] != 0x70) ||
+				(piece[28] == Figures.BUncastlingRook && place[28] != 0x77))
 			{
 				byte swap = place[29];
 				place[29] = place[28];
@@ -162,10 +162,10 @@ namespace Rendario.Chess.Gamer
 					{
 						switch (temp)
 						{
-							case Figures.WhiteTrueRook: temp = Figures.WhiteRook; break;
-							case Figures.BlackTrueRook: temp = Figures.BlackRook; break;
-							case Figures.WhiteTruePawn: temp = Figures.WhitePawn; break;
-							case Figures.BlackTruePawn: temp = Figures.BlackPawn; break;
+							case Figures.WUncastlingRook: temp = Figures.WRook; break;
+							case Figures.BUncastlingRook: temp = Figures.BRook; break;
+							case Figures.WTruePawn: temp = Figures.WPawn; break;
+							case Figures.BTruePawn: temp = Figures.BPawn; break;
 						}
 						board[temp1] = temp;
 						board[temp1 + 8] = (byte)i;
@@ -186,7 +186,7 @@ namespace Rendario.Chess.Gamer
 			LastPcSq = LastSquare[fig] + i;
 			if (fig == Figures.Bishop)
 			{
-				if (Utils.GetCellColor(cell) == Players.Black) LastPcSq--;
+				if (Utils.GetCellColor(cell) == PlayerColor.Black) LastPcSq--;
 				else FirstPcSq++;
 			}
 
@@ -213,24 +213,24 @@ namespace Rendario.Chess.Gamer
 		public bool TryToSelect(byte pos)
 		{
 			byte cell = board[pos], color;
-			if (cell == Figures.Empty || cell == Figures.Border) return false;
-			if ((cell & 0x10) == 0) color = Players.White;
-			else color = Players.Black;
+			if (cell == Figures.Empty || cell == Figures.Obstacle) return false;
+			if ((cell & 0x10) == 0) color = PlayerColor.White;
+			else color = PlayerColor.Black;
 			return (player == color); // return selected side
 		}
 
 		public bool TryToSelectOpponent(byte pos)
 		{
 			byte cell = board[pos], color;
-			if (cell == Figures.Empty || cell == Figures.Border) return false;
-			if ((cell & 0x10) == 0) color = Players.White;
-			else color = Players.Black;
+			if (cell == Figures.Empty || cell == Figures.Obstacle) return false;
+			if ((cell & 0x10) == 0) color = PlayerColor.White;
+			else color = PlayerColor.Black;
 			return (player != color); // return selected side
 		}
 
 		public bool HasFigure(byte pos)
 		{
-			return (board[pos] != Figures.Empty && board[pos] != Figures.Border);
+			return (board[pos] != Figures.Empty && board[pos] != Figures.Obstacle);
 		}
 
 		public void TurnColor()
@@ -291,11 +291,11 @@ namespace Rendario.Chess.Gamer
 					bool s = false;
 					if (from < to)
 					{
-						if ((to & 7) > 0 && board[to - 1] == Figures.BlackPawn) s = true;
-						else if ((to & 7) < 7 && board[to + 1] == Figures.BlackPawn) s = true;
+						if ((to & 7) > 0 && board[to - 1] == Figures.BPawn) s = true;
+						else if ((to & 7) < 7 && board[to + 1] == Figures.BPawn) s = true;
 					}
-					else if ((to & 7) > 0 && board[to - 1] == Figures.WhitePawn) s = true;
-					else if ((to & 7) < 7 && board[to + 1] == Figures.WhitePawn) s = true;
+					else if ((to & 7) > 0 && board[to - 1] == Figures.WPawn) s = true;
+					else if ((to & 7) < 7 && board[to + 1] == Figures.WPawn) s = true;
 					if (s) enPassant = (byte)((from + to) >> 1);
 				}
 				return;
@@ -311,10 +311,10 @@ namespace Rendario.Chess.Gamer
 			}
 			if (Pc != 4 && Pc != 6) return;
 
-			if (Pc == Figures.Rook)	piece[p] = (byte)(Figures.WhiteRook + color);
+			if (Pc == Figures.Rook)	piece[p] = (byte)(Figures.WRook + color);
 			else
 			{ // короткая рокировка white 0-0
-				ind = (byte)(Figures.WhiteRook + color);
+				ind = (byte)(Figures.WRook + color);
 
 				Pc = (byte)(from & 0x70);
 				if (Math.Abs(from - to) == 2)
@@ -430,11 +430,11 @@ namespace Rendario.Chess.Gamer
 					bool s = false;
 					if (FromSq < ToSq)
 					{
-						if ((ToSq & 7) > 0 && board[ToSq - 1] == Figures.BlackPawn) s = true;
-						else if ((ToSq & 7) < 7 && board[ToSq + 1] == Figures.BlackPawn) s = true;
+						if ((ToSq & 7) > 0 && board[ToSq - 1] == Figures.BPawn) s = true;
+						else if ((ToSq & 7) < 7 && board[ToSq + 1] == Figures.BPawn) s = true;
 					}
-					else if ((ToSq & 7) > 0 && board[ToSq - 1] == Figures.WhitePawn) s = true;
-					else if ((ToSq & 7) < 7 && board[ToSq + 1] == Figures.WhitePawn) s = true;
+					else if ((ToSq & 7) > 0 && board[ToSq - 1] == Figures.WPawn) s = true;
+					else if ((ToSq & 7) < 7 && board[ToSq + 1] == Figures.WPawn) s = true;
 					if (s) enPassant = (byte)((FromSq + ToSq) >> 1);
 				}
 			}
@@ -457,9 +457,9 @@ namespace Rendario.Chess.Gamer
 			board[ToSq] = Pc1;
 			switch (Pc)
 			{
-				case Figures.Rook: piece[p] = (byte)(Figures.WhiteRook + color); break;
+				case Figures.Rook: piece[p] = (byte)(Figures.WRook + color); break;
 				case Figures.King:
-					int rookPiece = Figures.WhiteRook + color;
+					int rookPiece = Figures.WRook + color;
 					int start = ToSq & 0x70;
 					if (Math.Abs(FromSq - ToSq) == 2)
 					{
@@ -536,7 +536,7 @@ namespace Rendario.Chess.Gamer
 					{
 						step = QqCC[i];
 						from = Sq + step;
-						while ((from & 0x88) == 0 && board[from] != Figures.Border)
+						while ((from & 0x88) == 0 && board[from] != Figures.Obstacle)
 						{
 							if (board[from] == pc) return true;
 							if (board[from] != 0) break;
@@ -611,7 +611,7 @@ namespace Rendario.Chess.Gamer
 		public Move SquaresToMove(byte from, byte to)
 		{
 			byte pc = piece[board[from + 8]];
-			if (pc == Figures.WhiteTrueRook || pc == Figures.BlackTrueRook) pc -= 3;
+			if (pc == Figures.WUncastlingRook || pc == Figures.BUncastlingRook) pc -= 3;
 			return FormMove((byte)(pc & 7), from, to);
 		}
 
@@ -649,7 +649,7 @@ namespace Rendario.Chess.Gamer
 			// Теперь пешки
 
 			j = 16;
-			if (player == Players.Black) j += 5 << 4;
+			if (player == PlayerColor.Black) j += 5 << 4;
 			j += (from & 7);
 
 			for (int i = 1; i <= 6; i++)
@@ -664,7 +664,7 @@ namespace Rendario.Chess.Gamer
 						break;
 					}
 				}
-				if (player == Players.White) j += 16;
+				if (player == PlayerColor.White) j += 16;
 				else j -= 16;
 			}
 			mv.EPiece |= 0x80;
@@ -683,7 +683,7 @@ namespace Rendario.Chess.Gamer
 			int s2 = 15;
 			int flag = 0;
 
-			if (player == Players.Black)
+			if (player == PlayerColor.Black)
 			{
 				s1 += 16;
 				s2 += 16;
@@ -715,14 +715,14 @@ namespace Rendario.Chess.Gamer
 
 		protected bool IsEnemyFigure(byte cell)
 		{
-			if (board[cell] == Figures.Empty || board[cell] == Figures.Border) return false;
-			if (this.player == Players.White) return (board[cell] & 16) == 16;
+			if (board[cell] == Figures.Empty || board[cell] == Figures.Obstacle) return false;
+			if (this.player == PlayerColor.White) return (board[cell] & 16) == 16;
 			else return (board[cell] & 16) == 0;
 		}
 
 		protected byte EnemyFigure(byte figure)
 		{
-			if (this.player == Players.White) return (byte)(figure + 16);
+			if (this.player == PlayerColor.White) return (byte)(figure + 16);
 			else return figure;
 		}
 
@@ -771,8 +771,8 @@ namespace Rendario.Chess.Gamer
 
 			//Поставить указатель на цвет в FEN
 			i += 2;
-			if (str[i] == 'w') player = Players.White;
-			else player = Players.Black; //Установили цвет
+			if (str[i] == 'w') player = PlayerColor.White;
+			else player = PlayerColor.Black; //Установили цвет
 
 			movesOffset = 2 * (moveNumber - 1) + (player & 0x01);
 
@@ -786,20 +786,20 @@ namespace Rendario.Chess.Gamer
 				switch (sr[k])
 				{
 					case 'K':
-						if (this.place[12] == 0x07) this.piece[12] = Figures.WhiteTrueRook;
-						else if (this.place[13] == 0x07) this.piece[13] = Figures.WhiteTrueRook;
+						if (this.place[12] == 0x07) this.piece[12] = Figures.WUncastlingRook;
+						else if (this.place[13] == 0x07) this.piece[13] = Figures.WUncastlingRook;
 						break;
 					case 'Q':
-						if (this.place[12] == 0) this.piece[12] = Figures.WhiteTrueRook;
-						else if (this.place[13] == 0) this.piece[13] = Figures.WhiteTrueRook;
+						if (this.place[12] == 0) this.piece[12] = Figures.WUncastlingRook;
+						else if (this.place[13] == 0) this.piece[13] = Figures.WUncastlingRook;
 						break;
 					case 'k':
-						if (this.place[28] == 0x77) this.piece[28] = Figures.BlackTrueRook;
-						else if (this.place[29] == 0x77) this.piece[29] = Figures.BlackTrueRook;
+						if (this.place[28] == 0x77) this.piece[28] = Figures.BUncastlingRook;
+						else if (this.place[29] == 0x77) this.piece[29] = Figures.BUncastlingRook;
 						break;
 					case 'q':
-						if (this.place[28] == 0x70) this.piece[28] = Figures.BlackTrueRook;
-						else if (this.place[29] == 0x70) this.piece[29] = Figures.BlackTrueRook;
+						if (this.place[28] == 0x70) this.piece[28] = Figures.BUncastlingRook;
+						else if (this.place[29] == 0x70) this.piece[29] = Figures.BUncastlingRook;
 						break;
 				}
 			}
@@ -840,10 +840,10 @@ namespace Rendario.Chess.Gamer
 				}
 			}
 
-			if ((castlings & 1) != 0) this.piece[12] = Figures.WhiteTrueRook;  //Разрешаем K
-			if ((castlings & 2) != 0) this.piece[13] = Figures.WhiteTrueRook;  //Разрешаем Q
-			if ((castlings & 4) != 0) this.piece[28] = Figures.BlackTrueRook;  //Разрешаем k
-			if ((castlings & 8) != 0) this.piece[29] = Figures.BlackTrueRook;  //Разрешаем q
+			if ((castlings & 1) != 0) this.piece[12] = Figures.WUncastlingRook;  //Разрешаем K
+			if ((castlings & 2) != 0) this.piece[13] = Figures.WUncastlingRook;  //Разрешаем Q
+			if ((castlings & 4) != 0) this.piece[28] = Figures.BUncastlingRook;  //Разрешаем k
+			if ((castlings & 8) != 0) this.piece[29] = Figures.BUncastlingRook;  //Разрешаем q
 
 			ToBoard();
 		}
@@ -877,13 +877,13 @@ namespace Rendario.Chess.Gamer
 			}
 
 			builder.Append(' ');
-			builder.Append(this.player == Players.White ? 'w' : 'b');
+			builder.Append(this.player == PlayerColor.White ? 'w' : 'b');
 			builder.Append(' ');
 
-			bool QW = (this.piece[board[0x08]] == Figures.WhiteTrueRook);
-			bool KW = (this.piece[board[0x0F]] == Figures.WhiteTrueRook);
-			bool QB = (this.piece[board[0x78]] == Figures.BlackTrueRook);
-			bool KB = (this.piece[board[0x7F]] == Figures.BlackTrueRook);
+			bool QW = (this.piece[board[0x08]] == Figures.WUncastlingRook);
+			bool KW = (this.piece[board[0x0F]] == Figures.WUncastlingRook);
+			bool QB = (this.piece[board[0x78]] == Figures.BUncastlingRook);
+			bool KB = (this.piece[board[0x7F]] == Figures.BUncastlingRook);
 
 			if (QW || KW || QB || KB)
 			{

@@ -69,14 +69,14 @@ namespace Rendario.Chess.Gamer
 			// initial piece placement
 			initialPiece = new byte[]
 				{
-					Figures.WhitePawn, Figures.WhitePawn, Figures.WhitePawn, Figures.WhitePawn,
-					Figures.WhitePawn, Figures.WhitePawn, Figures.WhitePawn, Figures.WhitePawn,
-					Figures.WhiteKnight, Figures.WhiteKnight, Figures.WhiteBishop, Figures.WhiteBishop,
-					Figures.WhiteTrueRook, Figures.WhiteTrueRook, Figures.WhiteQueen, Figures.WhiteKing,
-					Figures.BlackPawn, Figures.BlackPawn, Figures.BlackPawn, Figures.BlackPawn,
-					Figures.BlackPawn, Figures.BlackPawn, Figures.BlackPawn, Figures.BlackPawn,
-					Figures.BlackKnight, Figures.BlackKnight, Figures.BlackBishop, Figures.BlackBishop,
-					Figures.BlackTrueRook, Figures.BlackTrueRook, Figures.BlackQueen, Figures.BlackKing
+					Figures.WPawn, Figures.WPawn, Figures.WPawn, Figures.WPawn,
+					Figures.WPawn, Figures.WPawn, Figures.WPawn, Figures.WPawn,
+					Figures.WKnight, Figures.WKnight, Figures.WBishop, Figures.WBishop,
+					Figures.WUncastlingRook, Figures.WUncastlingRook, Figures.WQueen, Figures.WKing,
+					Figures.BPawn, Figures.BPawn, Figures.BPawn, Figures.BPawn,
+					Figures.BPawn, Figures.BPawn, Figures.BPawn, Figures.BPawn,
+					Figures.BKnight, Figures.BKnight, Figures.BBishop, Figures.BBishop,
+					Figures.BUncastlingRook, Figures.BUncastlingRook, Figures.BQueen, Figures.BKing
 				};
 
 			// initial position

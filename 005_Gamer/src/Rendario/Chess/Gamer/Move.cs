@@ -363,7 +363,7 @@ namespace Rendario.Chess.Gamer
 					pc = Figures.Bishop; break;
 				case 14:
 				case 22:
-					pc = Figures.Rock; break;
+					pc = Figures.Rook; break;
 				case 15:
 				case 23:
 					pc = Figures.Queen; break;
@@ -378,7 +378,7 @@ namespace Rendario.Chess.Gamer
 				{
 					case 4: pc = Figures.Knight; break;
 					case 5: pc = Figures.Bishop; break;
-					case 6: pc = Figures.Rock; break;
+					case 6: pc = Figures.Rook; break;
 					case 7: pc = Figures.Queen; break;
 				}
 			}
@@ -400,7 +400,7 @@ namespace Rendario.Chess.Gamer
 				{
 					case Figures.Knight: mv += 0x40000; break;
 					case Figures.Bishop: mv += 0x50000; break;
-					case Figures.Rock: mv += 0x60000; break;
+					case Figures.Rook: mv += 0x60000; break;
 					case Figures.Queen: mv += 0x70000; break;
 				}
 			}
@@ -531,12 +531,4 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		StaleMate = 3
 	}
-
-	/// <summary>
-	/// Time control field kind.
-	/// </summary>
-	public enum TCFieldKind
-	{
-		Unknown, NotUsed, MovesInTime, SuddenDeath, Incremental, SandClock
-	};
 }
