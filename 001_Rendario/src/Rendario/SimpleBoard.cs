@@ -218,6 +218,8 @@ namespace Rendario.Controls
 			if (e.Button == MouseButtons.Right)
 				contextMenu.Show(this, new Point(e.X, e.Y));
 			SetHoverCell(136);
+			if (e.Button == MouseButtons.Right)
+				return;
 
 			byte sq = PointToByte(e.X, e.Y);
 			if (sq == 136)

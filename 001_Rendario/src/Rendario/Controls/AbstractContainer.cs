@@ -69,14 +69,14 @@ namespace Rendario.Controls
 			if (buffer != null)  
 				buffer.Dispose();
 			buffer = new Bitmap(size.Width, size.Height, 
-				PixelFormat.Format16bppRgb565);
+				PixelFormat.Format24bppRgb);
 		}
 
 		// изменяет размеры буфера, сопсян копирует при необходимости
 		private void ResizeBuffer(Size size, bool redraw)
 		{
 			Bitmap oldBuffer = new Bitmap(size.Width, size.Height, 
-				PixelFormat.Format16bppRgb565);
+				PixelFormat.Format24bppRgb);
 			if (buffer != null) 
 			{
 				if (redraw)
