@@ -10,6 +10,7 @@ using Microsoft.WindowsCE.Forms;
 using System.Net.Sockets;
 
 using Rendario.Chess.Gamer;
+using Rendario.Chess.PocketChessPlanet.Properties;
 using Rendario.Controls;
 using Rendario.Utility;
 
@@ -1010,6 +1011,7 @@ namespace Rendario.Chess.PocketChessPlanet
 			this.Text = "Chess Planet";
 			this.Closed += new System.EventHandler(this.MainForm_Closed);
 			this.Resize += new System.EventHandler(this.MainForm_Resize);
+			this.Load += new System.EventHandler(this.MainForm_Resize);
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.tabControl.ResumeLayout(false);
 			this.usersPage.ResumeLayout(false);
@@ -1362,11 +1364,10 @@ namespace Rendario.Chess.PocketChessPlanet
 					StopGame(message["id"], message["event"]);
 					break;
 				case "move":
-					string id = message["id"];
 					string moveStr = message["mv"];
 					string moveStrFormatted = message["fmt"];
 					int clock = Convert.ToInt32(message["clock"]);
-					MoveFromServer(id, moveStr, moveStrFormatted, clock);
+					MoveFromServer(message["id"], moveStr, moveStrFormatted, clock);
 					break;
 				case "draw":
 					drawOffered = true;
@@ -1696,7 +1697,7 @@ namespace Rendario.Chess.PocketChessPlanet
 			{
 				wclock = 0;
 			}
-			string str = Utils.MillisecondsToString(wclock);
+			string str = Rendario.Utility.Utils.MillisecondsToString(wclock);
 			if(board.InvertBoard == false)
 			{
 				this.bottomClockLabel.Text = str;
@@ -1713,7 +1714,7 @@ namespace Rendario.Chess.PocketChessPlanet
 			{
 				bclock = 0;
 			}
-			string str = Utils.MillisecondsToString(bclock);
+			string str = Rendario.Utility.Utils.MillisecondsToString(bclock);
 			if(board.InvertBoard == false)
 			{
 				this.topClockLabel.Text = str;

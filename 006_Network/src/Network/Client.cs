@@ -4,12 +4,6 @@ using Rendario.SocketLibrary;
 
 namespace Rendario.Chess.PocketChessPlanet
 {
-	// Обработчик нового сообещния
-	public delegate void MessageReceived( IncomingMessage messsage );
-	// Обработчик сообщения о неудачной попытке подключения или об ошибке в работе сокета.
-	public delegate void SocketFailed( string message );
-	public delegate void SocketDisconnected();
-
 	public class XMLClient
 	{
 		public event MessageReceived OnMessageReceived;
@@ -125,8 +119,7 @@ namespace Rendario.Chess.PocketChessPlanet
 					nextZero = Array.IndexOf<byte>( bytes, 0, index + 1 );
 				if( nextZero == -1 || nextZero >= length )
 				{
-					if( nextZero == -1 )
-						nextZero = bytes.Length;
+					nextZero = length;
 					if( nextZero - index <= 1 )
 						break;
 					Array.Copy( bytes, index + 1, buffer, 0, nextZero - index - 1 );

@@ -222,6 +222,7 @@ namespace Rendario.Chess.PocketChessPlanet
       this.Name = "LoginForm";
       this.Text = "Chess Planet";
       this.Resize += new EventHandler(LoginForm_Resize);
+      this.Load += new EventHandler(LoginForm_Resize);
       this.ResumeLayout(false);
     }
 

@@ -13,9 +13,9 @@ namespace Rendario.Chess.PocketChessPlanet
     [MTAThread]
     static void Main()
     {
-      Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-      Path += "\\";
-      MediaPath = Path + "Media\\";
+      Path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+      Path += System.IO.Path.DirectorySeparatorChar;
+      MediaPath = Path + "Media" + System.IO.Path.DirectorySeparatorChar;
       int min = Math.Min(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
       ScaleFactor = min / 240;
       Application.Run(new MainForm());

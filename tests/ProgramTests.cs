@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Rendario.Chess.PocketChessPlanet;
+using Rendario.Player;
+using Xunit;
+
+namespace Rendario.Tests
+{
+  using Player = Rendario.Chess.PocketChessPlanet.Player;
+
+  /// <summary>
+  /// P1, P4, P12-P14: the program starts, registration data, lists, layouts and languages.
+  /// </summary>
+  public class ProgramTests
+  {
+    private static string Folder
+    {
+      get { return Path.GetDirectoryName(typeof(MainForm).Assembly.Location); }
+    }
+
+    private static object Field(object target, string name)
+    {
+      return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    private static object Call(object target, string name, params object[] args)
+    {
+      return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+    }
+
+    internal static T WaitForForm<T>() where T: Form
+    {
+      DateTime end = DateTime.Now.AddSeconds(20);
+      while (DateTime.Now < end)
+      {
+        foreach (Form form in Application.OpenForms)
+          if (form is T && form.IsHandleCreated && form.Visible)
+            return (T)form;
+        Thread.Sleep(50);
+      }
+      throw new TimeoutException(typeof(T).Name);
+    }
+
+    internal static object OnUI(Control control, Func<object> action)
+    {
+      return control.Invoke(action);
+    }
+
+    /// <summary>
+    /// Starts the program as its exe does, on a thread of its own.
+    /// </summary>
+    internal static Thread StartProgram()
+    {
+      Thread thread = new Thread(delegate() { typeof(MainForm).Assembly.EntryPoint.Invoke(null, null); });
+      thread.IsBackground = true;
+      thread.Start();
+      return thread;
+    }
+
+    private static Dictionary<string, string> ReadOptions(string file)
+    {
+      Dictionary<string, string> values = new Dictionary<string, string>();
+      using (BinaryReader reader = new BinaryReader(File.OpenRead(file)))
+        while (reader.BaseStream.Position < reader.BaseStream.Length)
+          values[reader.ReadInt32() + "." + reader.ReadString()] = reader.ReadString();
+      return values;
+    }
+
+    [Fact]
+    public void ProgramStartsWithLoginAndSavesOptions()
+    {
+      string options = Path.Combine(Folder, "options.dat");
+      using (BinaryWriter writer = new BinaryWriter(File.Create(options)))
+      {
+        writer.Write(0); writer.Write("playerSort"); writer.Write("NameDesc");
+        writer.Write(1); writer.Write("Login"); writer.Write("anna");
+        writer.Write(1); writer.Write("Password"); writer.Write("secret");
+        writer.Write(1); writer.Write("SavePassword"); writer.Write("False");
+      }
+
+      Thread program = StartProgram();
+      LoginForm login = WaitForForm<LoginForm>();
+      MainForm main = WaitForForm<MainForm>();
+      Assert.Equal("anna", OnUI(login, delegate { return login.Login; }));
+      XMLClient client = (XMLClient)Field(main, "client");
+      Assert.Equal("127.0.0.1", client.IP);
+      Assert.Equal(8484, client.Port);
+
+      bool landscape = Screen.PrimaryScreen.Bounds.Width > Screen.PrimaryScreen.Bounds.Height;
+      Control tabs = (Control)Field(main, "tabControl");
+      Assert.Equal(landscape ? 320 : 240, OnUI(main, delegate { return tabs.Width; }));
+
+      OnUI(login, delegate { login.DialogResult = DialogResult.Cancel; return null; });
+      Assert.True(program.Join(20000));
+
+      Dictionary<string, string> saved = ReadOptions(options);
+      Assert.Equal("anna", saved["1.Login"]);
+      Assert.Equal("", saved["1.Password"]);
+      Assert.Equal("NameDesc", saved["0.playerSort"]);
+    }
+
+    private static Player NewPlayer(string login, int blitz, int image)
+    {
+      Player player = new Player();
+      player.Login = login;
+      player.DisplayName = login;
+      player.BlitzRating = blitz;
+      player.ImageIndex = image;
+      return player;
+    }
+
+    private static Game NewGame(string id, string white, string whiteRating, int time)
+    {
+      Game game = new Game();
+      game.ID = id;
+      game.White = white;
+      game.Black = "b";
+      game.WhiteRating = whiteRating;
+      game.BlackRating = "0";
+      game.Time = time;
+      return game;
+    }
+
+    private static string Column(ListView view, int column)
+    {
+      string text = "";
+      foreach (ListViewItem item in view.Items)
+        text += item.SubItems[column].Text + " ";
+      return text.Trim();
+    }
+
+    [Fact]
+    public void MainFormListsFilterAndSort()
+    {
+      Thread program = StartProgram();
+      LoginForm login = WaitForForm<LoginForm>();
+      MainForm main = WaitForForm<MainForm>();
+      ListView playersView = (ListView)Field(main, "playersView");
+      ListView gamesView = (ListView)Field(main, "gamesView");
+      Player[] players = { NewPlayer("guest12", 1200, 2), NewPlayer("boris", 1800, 1), NewPlayer("anna", 2100, 0) };
+
+      OnUI(main, delegate
+      {
+        PlayersFilter guests = new PlayersFilter();
+        guests.Type = FilterType.Guests;
+        guests.MinRating = 0;
+        guests.MaxRating = 9999;
+        Call(main, "FillPlayersFiltered", players, guests);
+        Assert.Equal("guest12", Column(playersView, 1));
+
+        PlayersFilter rated = PlayersFilter.Default;
+        rated.Type = FilterType.Registered;
+        rated.MinRating = 2000;
+        Call(main, "FillPlayersFiltered", players, rated);
+        Assert.Equal("anna", Column(playersView, 1));
+
+        main.GetType().GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, players);
+        main.GetType().GetField("filter", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, PlayersFilter.Default);
+        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(1));
+        Assert.Equal("anna boris guest12", Column(playersView, 1));
+        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(1));
+        Assert.Equal("guest12 boris anna", Column(playersView, 1));
+        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(3));
+        Assert.Equal("2100 1800 1200", Column(playersView, 3));
+        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(0));
+        Assert.Equal("anna boris guest12", Column(playersView, 1));
+
+        Game[] games = { NewGame("1", "zoe", "1500", 5), NewGame("2", "adam", "2500", 1), NewGame("3", "mia", "900", 3) };
+        main.GetType().GetField("games", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, games);
+        Call(main, "FillGames", new object[] { games });
+        Assert.Equal("1500 2500 900", Column(gamesView, 1));
+        main.GetType().GetField("gameSort", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, GameSort.WRatDesc);
+        Call(main, "FillGames", new object[] { games });
+        Assert.Equal("2500 1500 900", Column(gamesView, 1));
+        main.GetType().GetField("gameSort", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, GameSort.WhiteAsc);
+        Call(main, "FillGames", new object[] { games });
+        Assert.Equal("adam mia zoe", Column(gamesView, 2));
+        main.GetType().GetField("gameSort", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, GameSort.TimeAsc);
+        Call(main, "FillGames", new object[] { games });
+        Assert.Equal("adam mia zoe", Column(gamesView, 2));
+        return null;
+      });
+
+      OnUI(login, delegate { login.DialogResult = DialogResult.Cancel; return null; });
+      Assert.True(program.Join(20000));
+    }
+
+    [Fact]
+    public void RegisterFormGivesRegistrationData()
+    {
+      using (RegisterForm form = new RegisterForm())
+      {
+        form.Controls["loginBox"].Text = "newbie";
+        form.Controls["passwordBox"].Text = "pw";
+        form.Controls["nameBox"].Text = "Anna";
+        form.Controls["lastNameBox"].Text = "Petrova";
+        form.Controls["emailBox"].Text = "anna@example.org";
+        ((RadioButton)form.Controls["femaleButton"]).Checked = true;
+        ((CheckBox)form.Controls["dontShowBox"]).Checked = true;
+
+        RegistrationData data = form.RegistrationData;
+        Assert.Equal("newbie", data.Login);
+        Assert.Equal("Petrova", data.LastName);
+        Assert.False(data.Sex);
+        Assert.False(data.ShowRealName);
+        string message = System.Text.Encoding.UTF8.GetString(new RegisterOutgoingMessage(data).AsUTF8);
+        Assert.Contains("login=\"newbie\"", message);
+        Assert.Contains("showrealname=\"false\"", message);
+        Assert.Contains("sex=\"female\"", message);
+        Assert.Contains("privatemail=\"anna@example.org\"", message);
+      }
+    }
+
+    [Fact]
+    public void EnglishAndRussianTexts()
+    {
+      string suffix = Language.Suffix;
+      try
+      {
+        Language.Suffix = "ENG";
+        Assert.Equal("Exit", Language.Get("exit"));
+        Language.Suffix = "RUS";
+        Assert.Equal("Выход", Language.Get("exit"));
+        Assert.Equal("unknownKey", Language.Get("unknownKey"));
+      }
+      finally
+      {
+        Language.Suffix = suffix;
+      }
+      Assert.Contains(ClientVersion.Language, new string[] { "ENG", "RUS" });
+    }
+  }
+}
