@@ -37,9 +37,16 @@ namespace Rendario.Tests
       DateTime end = DateTime.Now.AddSeconds(20);
       while (DateTime.Now < end)
       {
-        foreach (Form form in Application.OpenForms)
-          if (form is T && form.IsHandleCreated && form.Visible)
-            return (T)form;
+        try
+        {
+          foreach (Form form in Application.OpenForms)
+            if (form is T && form.IsHandleCreated && form.Visible)
+              return (T)form;
+        }
+        catch (InvalidOperationException)
+        {
+          // the program's thread changed the list while we read it
+        }
         Thread.Sleep(50);
       }
       throw new TimeoutException(typeof(T).Name);
