@@ -77,9 +77,8 @@ namespace Rendario.Chess.PocketChessPlanet.Server
     {
       ChessPlanetServer server = new ChessPlanetServer();
       server.Start(args.Length > 0 ? Convert.ToInt32(args[0]) : DefaultPort);
-      Console.WriteLine("Chess Planet stand-in server on port {0}; Enter stops it", server.server.Port);
-      Console.ReadLine();
-      server.Stop();
+      Console.WriteLine("Chess Planet stand-in server on port {0}; Ctrl+C stops it", server.server.Port);
+      System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
     }
 
     public void Start(int port)
