@@ -95,5 +95,35 @@ namespace Rendario.Tests
       ChessField packed = (ChessField)Create(4, Rendario.Chess.CADB.Masks.ChessPackedModeFlag, null);
       packed.FieldProcessor(0, GameBody(), null);
     }
+
+    [Fact]
+    public void VolumeArrayReadsThroughItsClusters()
+    {
+      string file = System.IO.Path.GetTempFileName();
+      using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Create(file)))
+      {
+        writer.Write(new byte[16]);
+        writer.Write(600); writer.Write(4);             // FAT: 4 bytes at 600, then 6 bytes at 700
+        writer.Write(700); writer.Write(6);
+        writer.Write(new byte[62 * 8]);
+        writer.Write(new byte[600 - 16 - 64 * 8]);
+        writer.Write(Encoding.ASCII.GetBytes("ABCD"));
+        writer.Write(new byte[96]);
+        writer.Write(Encoding.ASCII.GetBytes("EFGHIJ"));
+      }
+      Volume volume = new Volume();
+      volume.FilePointer = new ByteDiskArray(file);
+      volume.Header.RootDirEntry.FSize = 10;
+      volume.Header.RootDirEntry.FATClusterAddr[0] = 16;
+      VolumeArray array = new VolumeArray("", volume, int.MinValue);
+      array.SetRecSize(1);
+      Assert.Equal(10, array.SizeInRecords);
+      array.Seek(2);
+      Assert.Equal((byte)'C', array.ReadByte());
+      Assert.Equal("DEF", array.ReadString(3));
+      Assert.Equal((byte)'G', array.ReadByte());
+      array.Seek(0);
+      Assert.Equal("ABCDEFGHIJ", array.CreateMemoryArray().ReadString(10));
+    }
   }
 }

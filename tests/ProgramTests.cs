@@ -143,6 +143,7 @@ namespace Rendario.Tests
     [Fact]
     public void MainFormListsFilterAndSort()
     {
+      File.Delete(Path.Combine(Folder, "options.dat"));
       Thread program = StartProgram();
       LoginForm login = WaitForForm<LoginForm>();
       MainForm main = WaitForForm<MainForm>();

@@ -53,10 +53,5 @@ namespace Rendario.Chess.CADB
         {
             return new MemoryArray(new MemoryStream(reader.ReadBytes(len))).ReadString(len);
         }
-
-        public void Close()
-        {
-            reader.Close();
-        }
     }
 }
