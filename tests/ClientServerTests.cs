@@ -132,8 +132,15 @@ namespace Rendario.Tests
     public void Close()
     {
       if (Thread.IsAlive)
-        Main.BeginInvoke((Func<object>)delegate { Main.Close(); return null; });
-      Thread.Join(20000);
+        Main.BeginInvoke((Func<object>)delegate
+        {
+          if (Login.Visible)
+            Login.DialogResult = DialogResult.Cancel;
+          else
+            Main.Close();
+          return null;
+        });
+      Assert.True(Thread.Join(20000));
     }
   }
 
@@ -406,6 +413,12 @@ namespace Rendario.Tests
       program.EnterAs("enterButton", "anna", "secret");
       RunningProgram.Wait(delegate { return program.LoggedIn; });
       Assert.Contains("Welcome, anna", program.Text("chatBox"));
+
+      program.Main.BeginInvoke((Func<object>)delegate { ((MenuItem)program.Main.GetType().GetField("miFileLogout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(program.Main)).PerformClick(); return null; });
+      RunningProgram.Wait(delegate { return (bool)program.OnUI(delegate { return program.Login.Visible; }); });
+      Peer peer = Guest();
+      peer.Send(new GetPlayersOutgoingMessage());
+      Assert.Equal(1, ((GroupIncomingMessage)peer.WaitFor("players")).ChildMessages.Length);
     }
 
     [Fact]
