@@ -30,6 +30,7 @@ namespace Rendario.Chess.PocketChessPlanet.Server
     private class Session
     {
       public int Handle;
+      public BasicTcpSocket Socket;
       public List<byte> Buffer = new List<byte>();
       public string Login;
       public Account Account;
@@ -115,6 +116,7 @@ namespace Rendario.Chess.PocketChessPlanet.Server
       lock (sync)
       {
         Session session = GetSession(args.Socket.Handle);
+        session.Socket = args.Socket;
         for (int i = 0; i < args.Length; i++)
         {
           if (args.SocketMessage[i] != 0)
@@ -179,7 +181,17 @@ namespace Rendario.Chess.PocketChessPlanet.Server
       byte[] body = Encoding.UTF8.GetBytes(xml);
       byte[] message = new byte[body.Length + 1];
       body.CopyTo(message, 0);
-      server.Send(session.Handle, message, message.Length);
+      try
+      {
+        session.Socket.Send(message, message.Length);
+      }
+      catch (System.Net.Sockets.SocketException)
+      {
+        // the client has gone; its disconnect ends the session
+      }
+      catch (ObjectDisposedException)
+      {
+      }
     }
 
     private IEnumerable<Session> Online

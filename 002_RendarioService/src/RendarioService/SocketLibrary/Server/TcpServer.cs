@@ -165,7 +165,7 @@ namespace Rendario.SocketLibrary
 			_port = DEFAULTPORT;
 			_maxPendingConnections = MAXPENDINGCONNECTIONS;
 			_listening = false;
-			_connections = new ArrayList();
+			_connections = ArrayList.Synchronized(new ArrayList());
 		}
 		/// <summary>
 		/// Constructs new TcpServer object with specified port.
