@@ -27,6 +27,11 @@ namespace Rendario.Tests
       return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
+    private static void SetField(object target, string name, object value)
+    {
+      target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
     private static object Call(object target, string name, params object[] args)
     {
       return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
@@ -166,8 +171,8 @@ namespace Rendario.Tests
         Call(main, "FillPlayersFiltered", players, rated);
         Assert.Equal("anna", Column(playersView, 1));
 
-        main.GetType().GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, players);
-        main.GetType().GetField("filter", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, PlayersFilter.Default);
+        SetField(main, "players", players);
+        SetField(main, "filter", PlayersFilter.Default);
         Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(1));
         Assert.Equal("anna boris guest12", Column(playersView, 1));
         Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(1));
@@ -178,16 +183,16 @@ namespace Rendario.Tests
         Assert.Equal("anna boris guest12", Column(playersView, 1));
 
         Game[] games = { NewGame("1", "zoe", "1500", 5), NewGame("2", "adam", "2500", 1), NewGame("3", "mia", "900", 3) };
-        main.GetType().GetField("games", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, games);
+        SetField(main, "games", games);
         Call(main, "FillGames", new object[] { games });
         Assert.Equal("1500 2500 900", Column(gamesView, 1));
-        main.GetType().GetField("gameSort", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, GameSort.WRatDesc);
+        SetField(main, "gameSort", GameSort.WRatDesc);
         Call(main, "FillGames", new object[] { games });
         Assert.Equal("2500 1500 900", Column(gamesView, 1));
-        main.GetType().GetField("gameSort", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, GameSort.WhiteAsc);
+        SetField(main, "gameSort", GameSort.WhiteAsc);
         Call(main, "FillGames", new object[] { games });
         Assert.Equal("adam mia zoe", Column(gamesView, 2));
-        main.GetType().GetField("gameSort", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, GameSort.TimeAsc);
+        SetField(main, "gameSort", GameSort.TimeAsc);
         Call(main, "FillGames", new object[] { games });
         Assert.Equal("adam mia zoe", Column(gamesView, 2));
         return null;
