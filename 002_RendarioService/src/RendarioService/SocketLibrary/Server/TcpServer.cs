@@ -380,13 +380,16 @@ namespace Rendario.SocketLibrary
 		}
 		private void DeleteFromConnectionList(BasicTcpSocket theSocket)
 		{
-			for (int i=0;i<_connections.Count;i++)
+			lock(_connections.SyncRoot)
 			{
-				if((_connections[i] as BasicTcpSocket).Handle == theSocket.Handle)
+				for (int i=0;i<_connections.Count;i++)
 				{
-					RemoveEvents(_connections[i] as BasicTcpSocket);
-					_connections.RemoveAt(i);
-					return;
+					if((_connections[i] as BasicTcpSocket).Handle == theSocket.Handle)
+					{
+						RemoveEvents(_connections[i] as BasicTcpSocket);
+						_connections.RemoveAt(i);
+						return;
+					}
 				}
 			}
 		}
