@@ -139,6 +139,14 @@ namespace Rendario.Tests
       Assert.Contains("{good}", written);
       Assert.Contains("1.e4 e5 {good} 2.Nf3 ( 2.f4 exf4 ) Nc6 {[%clk 0:01:40]} 1-0", written);
       Assert.Contains("[%clk 0:01:40]", written);
+
+      PGNReader zeros = new PGNReader();
+      Assert.Equal(ErrorType.Ok, zeros.ReadPGN(Encoding.ASCII.GetBytes("1. e4 e5 2. Nf3 Nc6 3. Bc4 Bc5 4. 0-0 Nf6 1-0\n"), new Dictionary<string, string>()));
+      Assert.Equal(new string[] { "e4", "e5", "Nf3", "Nc6", "Bc4", "Bc5", "O-O", "Nf6" }, zeros.GetNota());
+
+      PGNReader comment = new PGNReader();
+      comment.ReadPGN(Encoding.ASCII.GetBytes("1. e4 {This is\na comment} e5 *\n"), new Dictionary<string, string>());
+      Assert.Contains("{This is a comment}", Encoding.ASCII.GetString(comment.WritePGNToBuffer()));
     }
 
     [Fact]

@@ -183,7 +183,7 @@ namespace Rendario.Chess.Gamer
 				}
 
 				// after every line, if we're expecting comment, add ' '
-				if (waitingForNewLine && sb.Length > 0 && sb[sb.Length - 1] != ' ')
+				if (inComment && sb.Length > 0 && sb[sb.Length - 1] != ' ')
 				{
 					sb.Append(' ');
 				}
@@ -358,7 +358,7 @@ namespace Rendario.Chess.Gamer
 								}
 							}
 						}
-						else if (moveCheck)
+						if (moveCheck)
 						{
 							bFen = false;
 							int j = i;
