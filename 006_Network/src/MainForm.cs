@@ -295,6 +295,7 @@ namespace Rendario.Chess.PocketChessPlanet
 			this.tabControl.Controls.Add(this.gamesPage);
 			this.tabControl.Controls.Add(this.chatPage);
 			this.tabControl.Controls.Add(this.gamePage);
+			this.tabControl.Alignment = System.Windows.Forms.TabAlignment.Bottom;
 			this.tabControl.Dock = System.Windows.Forms.DockStyle.None;
 			this.tabControl.Location = new System.Drawing.Point(0, 0);
 			this.tabControl.Name = "tabControl";
@@ -944,6 +945,7 @@ namespace Rendario.Chess.PocketChessPlanet
 			this.toolBar.Buttons.Add(this.tbAbortButton);
 			this.toolBar.Buttons.Add(this.tbSeparator2);
 			this.toolBar.Buttons.Add(this.tbDeclineButton);
+			this.toolBar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.toolBar.ImageList = this.tbImageList;
 			this.toolBar.Name = "toolBar";
 			this.toolBar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBar_ButtonClick);
