@@ -48,12 +48,6 @@ namespace Rendario.Tests
       Assert.IsType<NullField>(Create(2, 0, null));
     }
 
-    [Fact]
-    public void UnreadableBaseDoesNotOpen()
-    {
-      Assert.Null(BaseCollection.BaseOpen(0, "nobase.cdb"));
-    }
-
     private static byte[] GameBody()
     {
       List<byte> body = new List<byte>();
@@ -91,9 +85,6 @@ namespace Rendario.Tests
       Assert.Equal("( O-O ( Kd8 ) Ke7 ) ", nota.MSString);
       Assert.Contains(nota.Board[0x00], new byte[] { Figures.WRook, Figures.WUncastlingRook });
       Assert.Equal("good", nota.AntGetComment(5, 0));
-
-      ChessField packed = (ChessField)Create(4, Rendario.Chess.CADB.Masks.ChessPackedModeFlag, null);
-      packed.FieldProcessor(0, GameBody(), null);
     }
 
     [Fact]

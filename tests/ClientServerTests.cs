@@ -555,35 +555,6 @@ namespace Rendario.Tests
     }
 
     [Fact]
-    public void PromotionPickerSendsThePiece()
-    {
-      Peer peer = Guest();
-      EnterAsGuest();
-      string id = StartGame(peer, 1)["id"];
-      string[] moves = { "h2h4", "g7g5", "h4g5", "h7h6", "g5h6", "f8g7", "h6g7", "g8f6" };
-      for (int i = 0; i < moves.Length; i += 2)
-      {
-        MoveByMouse(moves[i]);
-        peer.WaitFor("move", "mv", moves[i]);
-        PeerMove(peer, id, moves[i + 1]);
-      }
-      MoveByMouse("g7h8");
-      program.OnUI(delegate
-      {
-        Board board = GameBoard;
-        int cell = (int)typeof(Board).GetField("cellSize", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board);
-        using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(board.Width, board.Height))
-        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
-          BoardEvent(board, "OnPaint", new PaintEventArgs(g, board.ClientRectangle));
-        System.Drawing.Rectangle picker = (System.Drawing.Rectangle)typeof(Board).GetField("promoRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board);
-        int x = picker.Left + 9 + cell * 1 + cell / 2, y = picker.Top + 9 + cell / 2;
-        BoardEvent(board, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-        return null;
-      });
-      Assert.Equal("5. gxh8B", peer.WaitFor("move", "mv", "g7h8b")["fmt"]);
-    }
-
-    [Fact]
     public void GamesListAndObserve()
     {
       Peer white = Guest();

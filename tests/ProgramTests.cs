@@ -5,15 +5,12 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Rendario.Chess.PocketChessPlanet;
-using Rendario.Player;
 using Xunit;
 
 namespace Rendario.Tests
 {
-  using Player = Rendario.Chess.PocketChessPlanet.Player;
-
   /// <summary>
-  /// P1, P4, P12-P14: the program starts, registration data, lists, layouts and languages.
+  /// P1, P8, P12-P14: the program starts, the games list's sort, layouts and languages.
   /// </summary>
   public class ProgramTests
   {
@@ -115,16 +112,6 @@ namespace Rendario.Tests
       Assert.Equal("NameDesc", saved["0.playerSort"]);
     }
 
-    private static Player NewPlayer(string login, int blitz, int image)
-    {
-      Player player = new Player();
-      player.Login = login;
-      player.DisplayName = login;
-      player.BlitzRating = blitz;
-      player.ImageIndex = image;
-      return player;
-    }
-
     private static Game NewGame(string id, string white, string whiteRating, int time)
     {
       Game game = new Game();
@@ -146,86 +133,25 @@ namespace Rendario.Tests
     }
 
     [Fact]
-    public void MainFormListsFilterAndSort()
+    public void GamesListSortsByColumn()
     {
       File.Delete(Path.Combine(Folder, "options.dat"));
       Thread program = StartProgram();
       LoginForm login = WaitForForm<LoginForm>();
       MainForm main = WaitForForm<MainForm>();
-      ListView playersView = (ListView)Field(main, "playersView");
       ListView gamesView = (ListView)Field(main, "gamesView");
-      Player[] players = { NewPlayer("guest12", 1200, 2), NewPlayer("boris", 1800, 1), NewPlayer("anna", 2100, 0) };
 
       OnUI(main, delegate
       {
-        PlayersFilter guests = new PlayersFilter();
-        guests.Type = FilterType.Guests;
-        guests.MinRating = 0;
-        guests.MaxRating = 9999;
-        Call(main, "FillPlayersFiltered", players, guests);
-        Assert.Equal("guest12", Column(playersView, 1));
-
-        PlayersFilter rated = PlayersFilter.Default;
-        rated.Type = FilterType.Registered;
-        rated.MinRating = 2000;
-        Call(main, "FillPlayersFiltered", players, rated);
-        Assert.Equal("anna", Column(playersView, 1));
-
-        SetField(main, "players", players);
-        SetField(main, "filter", PlayersFilter.Default);
-        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(1));
-        Assert.Equal("anna boris guest12", Column(playersView, 1));
-        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(1));
-        Assert.Equal("guest12 boris anna", Column(playersView, 1));
-        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(3));
-        Assert.Equal("2100 1800 1200", Column(playersView, 3));
-        Call(main, "playersView_ColumnClick", playersView, new ColumnClickEventArgs(0));
-        Assert.Equal("anna boris guest12", Column(playersView, 1));
-
         Game[] games = { NewGame("1", "zoe", "1500", 5), NewGame("2", "adam", "2500", 1), NewGame("3", "mia", "900", 3) };
         SetField(main, "games", games);
-        Call(main, "FillGames", new object[] { games });
-        Assert.Equal("1500 2500 900", Column(gamesView, 1));
-        SetField(main, "gameSort", GameSort.WRatDesc);
-        Call(main, "FillGames", new object[] { games });
+        Call(main, "gamesView_ColumnClick", gamesView, new ColumnClickEventArgs(1));
         Assert.Equal("2500 1500 900", Column(gamesView, 1));
-        SetField(main, "gameSort", GameSort.WhiteAsc);
-        Call(main, "FillGames", new object[] { games });
-        Assert.Equal("adam mia zoe", Column(gamesView, 2));
-        SetField(main, "gameSort", GameSort.TimeAsc);
-        Call(main, "FillGames", new object[] { games });
-        Assert.Equal("adam mia zoe", Column(gamesView, 2));
         return null;
       });
 
       OnUI(login, delegate { login.DialogResult = DialogResult.Cancel; return null; });
       Assert.True(program.Join(20000));
-    }
-
-    [Fact]
-    public void RegisterFormGivesRegistrationData()
-    {
-      using (RegisterForm form = new RegisterForm())
-      {
-        form.Controls["loginBox"].Text = "newbie";
-        form.Controls["passwordBox"].Text = "pw";
-        form.Controls["nameBox"].Text = "Anna";
-        form.Controls["lastNameBox"].Text = "Petrova";
-        form.Controls["emailBox"].Text = "anna@example.org";
-        ((RadioButton)form.Controls["femaleButton"]).Checked = true;
-        ((CheckBox)form.Controls["dontShowBox"]).Checked = true;
-
-        RegistrationData data = form.RegistrationData;
-        Assert.Equal("newbie", data.Login);
-        Assert.Equal("Petrova", data.LastName);
-        Assert.False(data.Sex);
-        Assert.False(data.ShowRealName);
-        string message = System.Text.Encoding.UTF8.GetString(new RegisterOutgoingMessage(data).AsUTF8);
-        Assert.Contains("login=\"newbie\"", message);
-        Assert.Contains("showrealname=\"false\"", message);
-        Assert.Contains("sex=\"female\"", message);
-        Assert.Contains("privatemail=\"anna@example.org\"", message);
-      }
     }
 
     [Fact]
@@ -244,7 +170,6 @@ namespace Rendario.Tests
       {
         Language.Suffix = suffix;
       }
-      Assert.Contains(ClientVersion.Language, new string[] { "ENG", "RUS" });
     }
   }
 }

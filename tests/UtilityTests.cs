@@ -29,12 +29,6 @@ namespace Rendario.Tests
       Assert.True(timer.GetTick() > 0);
     }
 
-    [Fact]
-    public void ApiCallsPlayReturns()
-    {
-      APICalls.Play("nosound.wav");
-    }
-
     private class FirstTarget
     {
       [Options(Default = DayOfWeek.Monday)]

@@ -1,5 +1,5 @@
 // Stand-in for the Chess Planet game server, which cannot be had here: a plain server, in memory,
-// that speaks the client's protocol (zero-terminated UTF-8 XML over TCP, see shared/PROTOCOL.md)
+// that speaks the client's protocol (zero-terminated UTF-8 XML over TCP)
 // so that the program's jobs run end to end. Built on the project's own TcpServer (002) and
 // Rules (005). Accounts, players, challenges and games live only while it runs.
 // Start: mono ChessPlanetServer.exe [port]   (default 8484, the port config.dat names)

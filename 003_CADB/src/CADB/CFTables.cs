@@ -5,10 +5,11 @@ namespace Rendario.Chess.CADB
     /// The move tables CA2WTable and CA2BTable (for each code below 0xCF: piece-list slot in
     /// the high byte, square offset in the low byte) are not in the code and no public source
     /// holds them: they are empty, and a code that needs them cannot be decoded.
-    /// CA2PListInitial is the initial position as a piece list, read off ChessField's own use of
-    /// it: an entry is piece (1 P, 2 N, 3 B, 4 R, 5 Q, 6 K) &lt;&lt; 8 | 0x88 square; slots 0-17 white,
-    /// 18-35 black; the king in slot 15, the rooks in 12 (a-file) and 13 (h-file), as castling
-    /// reads them; slots 16 and 17 empty.
+    /// CA2PListInitial is the initial position as a piece list: an entry is piece (1 P, 2 N, 3 B,
+    /// 4 R, 5 Q, 6 K) &lt;&lt; 8 | 0x88 square; slots 0-17 white, 18-35 black. Only the king's slot
+    /// (15) and the rooks' slots (12 a-file, 13 h-file) follow from ChessField's castling code;
+    /// the order of the pawns, knights, bishops and queen in slots 0-11 and 14 is not known.
+    /// Slots 16 and 17 are empty.
     /// </summary>
     public class CFTables
     {

@@ -12,10 +12,7 @@ namespace Rendario.Chess.CADB
         public bool AllFixed;
         public int FixedRecordLength;
     }
-}
 
-namespace Rendario.Chess.CADB
-{
     /// <summary>
     /// The fields of a record pattern.
     /// </summary>
