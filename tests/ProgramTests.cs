@@ -112,15 +112,13 @@ namespace Rendario.Tests
       Assert.Equal("NameDesc", saved["0.playerSort"]);
     }
 
-    private static Game NewGame(string id, string white, string whiteRating, int time)
+    private static Game NewGame(string white, string whiteRating)
     {
       Game game = new Game();
-      game.ID = id;
       game.White = white;
       game.Black = "b";
       game.WhiteRating = whiteRating;
       game.BlackRating = "0";
-      game.Time = time;
       return game;
     }
 
@@ -143,7 +141,7 @@ namespace Rendario.Tests
 
       OnUI(main, delegate
       {
-        Game[] games = { NewGame("1", "zoe", "1500", 5), NewGame("2", "adam", "2500", 1), NewGame("3", "mia", "900", 3) };
+        Game[] games = { NewGame("zoe", "1500"), NewGame("adam", "2500"), NewGame("mia", "900") };
         SetField(main, "games", games);
         Call(main, "gamesView_ColumnClick", gamesView, new ColumnClickEventArgs(1));
         Assert.Equal("2500 1500 900", Column(gamesView, 1));
