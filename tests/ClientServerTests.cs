@@ -446,12 +446,12 @@ namespace Rendario.Tests
 
       program.OnUI(delegate
       {
-        ((Control)program.Field("chatEnterBox")).Text = "hi one";
+        ((Control)program.Field("chatEnterBox")).Text = "hi \"one\" <3";
         ((ComboBox)program.Field("sayToCombo")).Text = "guest1";
         return null;
       });
       program.Click("chatSendButton");
-      Assert.Equal("hi one", peer.WaitFor("text", "kind", "tell")["msg"]);
+      Assert.Equal("hi \"one\" <3", peer.WaitFor("text", "kind", "tell")["msg"]);
 
       peer.Send(new TellOutgoingMessage("guest2", "hello two"));
       RunningProgram.Wait(delegate { return program.Text("chatBox").Contains("guest1 tells you: hello two"); }, delegate { return program.Text("chatBox"); });

@@ -35,7 +35,7 @@ namespace Rendario.Chess.PocketChessPlanet
 			builder.Append( '<' );
 			builder.Append( this.Name );
 			foreach( KeyValuePair<string, string> p in attribs )
-				builder.Append( string.Format(" {0}=\"{1}\"", p.Key, p.Value) );
+				builder.Append( string.Format(" {0}=\"{1}\"", p.Key, System.Security.SecurityElement.Escape( p.Value )) );
 			builder.Append( "/>" );
 			return builder.ToString();
 		}
