@@ -85,7 +85,9 @@ namespace Rendario.Tests
       ClickSquare(board, "e7");
       ClickSquare(board, "e8");
       Assert.True(made.IsNull);
+      File.Delete("chess_planet.txt");
       Paint(board);
+      Assert.False(File.Exists("chess_planet.txt"));
       // the picker: 4 squares of 20 in a frame of 98 x 38 centred on the 162 pixel board
       Click(board, 32 + 9 + 2 * 20 + 10, 62 + 9 + 10);
       Assert.Equal("e7e8r", made.AsFlashString);
@@ -107,6 +109,15 @@ namespace Rendario.Tests
       }
       Assert.True(animated);
       Assert.StartsWith("4k3/8/8/8/8/8/3K4/8 b", board.Position.EPD);
+
+      // a new position while a move is animated: the old move is not made on it
+      board.AnimateMove(board.Position.FlashStringToMove("e8e7"));
+      Rules next = new Rules();
+      next.LoadFEN("4k3/8/8/8/8/8/8/4K3 w - - 0 1");
+      board.Position = next;
+      for (end = DateTime.Now.AddSeconds(1); DateTime.Now < end; System.Threading.Thread.Sleep(10))
+        Application.DoEvents();
+      Assert.StartsWith("4k3/8/8/8/8/8/8/4K3 w", board.Position.EPD);
     }
 
     private static T Find<T>(Control parent) where T: Control
@@ -174,6 +185,14 @@ namespace Rendario.Tests
       Invoke(notation, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0));
       Assert.Equal(nf3.Counter, notation.SelectedCounter);
       Assert.Same(nf3, notation.Elements.SelectedElement);
+
+      // a full line, then a word wider than a whole line: it is broken on the next lines
+      using (Bitmap bitmap = new Bitmap(10, 10))
+      using (Graphics g = Graphics.FromImage(bitmap))
+      {
+        TextElement wide = new TextElement(new string('w', 40), new Point(100, 2), g, Notation.regularFont, Notation.commentBrush, 2, 100);
+        Assert.True(wide.Bounds.Bottom > 2 + 2 * g.MeasureString("w", Notation.regularFont).Height);
+      }
     }
 
     [Fact]

@@ -77,6 +77,8 @@ namespace Rendario.Controls
 					}
 				}
 				Elements.SelectedElement = el;
+				if (el == null)
+					selectedCounter = -1;
 				ScrollToSelected();
 			}
 		}

@@ -299,6 +299,8 @@ namespace Rendario.Controls
 				pcsBitmap.Dispose();
 			pcsBitmap = new Bitmap(pcsBitmapStr);
 			pcsSize = pcsBitmap.Height;
+			if (imgAttr != null)
+				imgAttr.Dispose();
 			imgAttr = new System.Drawing.Imaging.ImageAttributes();
 			imgAttr.SetColorKey(pcsBitmap.GetPixel(0, 0), pcsBitmap.GetPixel(0, 0));
 			FillPcsRects();
@@ -336,6 +338,8 @@ namespace Rendario.Controls
 					brdBitmap.Dispose();
 				if (pcsBitmap != null)
 					pcsBitmap.Dispose();
+				if (imgAttr != null)
+					imgAttr.Dispose();
 				if (buffer != null)
 					buffer.Dispose();
 				if (buffer2 != null)

@@ -139,6 +139,7 @@ namespace Rendario.Controls
 			Brush brush=new SolidBrush(BackColor);
 			g.FillRegion(brush, reg);
 			brush.Dispose();
+			reg.Dispose();
 
 			// рисуем рамку, сибна
 			g.DrawRectangle(blackPen, 0, 0,
@@ -222,6 +223,7 @@ namespace Rendario.Controls
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			base.OnMouseDown(e);
 			// здеся удобно сделать запрет на выделение
 			if (locked)
 			{

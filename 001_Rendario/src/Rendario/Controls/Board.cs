@@ -222,6 +222,7 @@ namespace Rendario.Controls
 			get { return pos; }
 			set
 			{
+				ForceAnimation();
 				pos = value;
 				mode = BoardMode.Board;
 
@@ -346,10 +347,6 @@ namespace Rendario.Controls
 				int height = cellSize + 18;
 				promoRect = new Rectangle((Width - width) / 2, (Height - height) / 2, width, height);
 
-				System.IO.StreamWriter st = new System.IO.StreamWriter (System.IO.File.OpenWrite("chess_planet.txt") );
-				st.WriteLine(string.Format("{0} {1} {2} {3}", width, height, this.Width, this.Height));
-				st.Close();
-				
 				g.FillRectangle(backBrush, promoRect);
 				g.DrawRectangle(blackPen, promoRect);
 
@@ -619,6 +616,8 @@ namespace Rendario.Controls
 
 			// Если цвет, не равный белому, не указать как прозрачный, то в качестве фона вывода 
 			// будет комбинация белого и выделенного цвета
+			if (imgAttr != null)
+				imgAttr.Dispose();
 			imgAttr = new ImageAttributes();
 			imgAttr.SetColorKey(pcsBitmap.GetPixel(0, 0), pcsBitmap.GetPixel(0, 0));
 
@@ -656,6 +655,8 @@ namespace Rendario.Controls
 					brdBitmap.Dispose();
 				if (pcsBitmap != null)
 					pcsBitmap.Dispose();
+				if (imgAttr != null)
+					imgAttr.Dispose();
 				if (buffer != null)
 					buffer.Dispose();
 				if (buffer2 != null)

@@ -73,7 +73,7 @@ namespace Rendario.Controls
 		private Point XYToPoint(int x, int y) 
 		{
 			if (x < 0 || y < 0 || 
-				x > Width || y > Height) 
+				x >= Width - 1 || y >= Height - 1) 
 				return new Point(-1, -1);
 			return new Point((x-1) / cellSize, (y-1) / cellSize);
 		}
@@ -172,6 +172,7 @@ namespace Rendario.Controls
 			pcsSize = pcsBitmap.Height;
 
 			// формируем аттрибуты
+			if (imgAttr != null) imgAttr.Dispose();
 			imgAttr = new ImageAttributes();
 			imgAttr.SetColorKey(pcsBitmap.GetPixel(0, 0), 
 				pcsBitmap.GetPixel(0, 0));
@@ -210,6 +211,7 @@ namespace Rendario.Controls
 				// уничтожим битмапы
 				if (brdBitmap != null) brdBitmap.Dispose();
 				if (pcsBitmap != null) pcsBitmap.Dispose();
+				if (imgAttr != null) imgAttr.Dispose();
 				
 				if (buffer != null) buffer.Dispose();
 				if (buffer2 != null) buffer2.Dispose();

@@ -34,6 +34,8 @@ namespace Rendario.Controls
 				if (!Object.ReferenceEquals(image, value))
 				{
 					image = value;
+					if (imgAttr != null)
+						imgAttr.Dispose();
 					imgAttr = new ImageAttributes();
 					if(image is Bitmap )
 						imgAttr.SetColorKey(((Bitmap)image).GetPixel(0, 0), ((Bitmap)image).GetPixel(0, 0));

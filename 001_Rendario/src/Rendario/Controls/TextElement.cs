@@ -160,7 +160,7 @@ namespace Rendario.Controls
 							int k = 0;
 							while (((int)g.MeasureString(mystring.Substring(0, k), font).Width)<W) k++;
 							//Получается что строчка не достаточно длинная.. уменьшим ее
-							k--;
+							if (k > 0) k--;
 							words[i] = mystring.Substring(k);
 							rebuilded.Append(mystring.Substring(0, k));
 							tmp = rebuilded.ToString();
@@ -216,6 +216,7 @@ namespace Rendario.Controls
 				g.DrawString(fragment.Text, font, brush, 
 					fragment.X, fragment.Y);
 			}
+			b.Dispose();
 		}
 
 		public override bool HitTest(int x, int y)
