@@ -51,6 +51,13 @@ namespace Rendario.Tests
       server.Broadcast("all");
       Assert.True(WaitFor(delegate { return clientGot[0].Contains("all") && clientGot[1].Contains("all"); }));
 
+      // a client that has gone: its socket on the server is closed by Close all the same
+      clients[1].Disconnect();
+      Assert.True(WaitFor(delegate { return server.ClientsCount == 1; }));
+      Assert.True(WaitFor(delegate { lastClient.Send("gone?"); return !lastClient.Connected; }));
+      lastClient.Close();
+      Assert.Throws<ObjectDisposedException>(delegate { return lastClient.RemoteAddress; });
+
       server.StopListen();
       Assert.False(server.Listening);
       Thread.Sleep(200);

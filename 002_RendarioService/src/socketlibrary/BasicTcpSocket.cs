@@ -226,8 +226,8 @@ namespace Rendario.SocketLibrary
                 RaiseSocketDisconnectEvent(this);               // client is about to disconnect
 
                 _innerSocket.Shutdown(SocketShutdown.Both);     // normal socket disconnection procedure
-                _innerSocket.Close();
             }
+            _innerSocket.Close();
         }
 
         #region AsyncCallback
@@ -241,7 +241,12 @@ namespace Rendario.SocketLibrary
                     return;
 
                 basicClient._innerSocket.EndSend(ar);
-            } catch { }
+            }
+            catch (Exception e)
+            {
+                RaiseSocketExceptionEvent(-1, e.Message, e.GetType().FullName);
+                return;
+            }
 
             RaiseEndSendEvent(basicClient);
         }

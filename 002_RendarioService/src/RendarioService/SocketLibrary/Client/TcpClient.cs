@@ -207,6 +207,8 @@ namespace Rendario.SocketLibrary
 				#endregion
 			if(!errorDuringConnection)
 				RaiseNewSocketConnectedEvent();
+			else if(_socket != null)
+				_socket.Close();
 			return !errorDuringConnection;
 		}
 
@@ -215,17 +217,18 @@ namespace Rendario.SocketLibrary
 		/// </summary>
 		public void Disconnect()
 		{
-			if(_socket != null && _socket.Connected)
+			if(_socket != null)
 			{
 				try
 				{
-					_socket.Shutdown(SocketShutdown.Both);
-					_socket.Close();
+					if(_socket.Connected)
+						_socket.Shutdown(SocketShutdown.Both);
 				}
 				catch(Exception e)
 				{
 					RaiseClientExceptionException(-1,e.Message,e.GetType().Name);
 				}
+				_socket.Close();
 			}
 		}
 

@@ -196,6 +196,8 @@ namespace Rendario.SocketLibrary
 		{
 			try
 			{
+				if(_socket != null)
+					_socket.Close();
 				_socket = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
 				IPEndPoint ipEndpoint = new IPEndPoint(IPAddress.Any,Port);
 				_socket.Bind(ipEndpoint);
@@ -206,6 +208,8 @@ namespace Rendario.SocketLibrary
 			}
 			catch(Exception e)
 			{
+				if(_socket != null)
+					_socket.Close();
 				RaiseServerExceptionEvent(this,-1,e.Message,e.GetType().Name);
 			}
 		}
@@ -213,6 +217,7 @@ namespace Rendario.SocketLibrary
 		/// <summary>
 		/// Stops listening incoming connetions.
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void StopListen()
 		{
 			// At first we test if socket was initialized on for listen
@@ -241,7 +246,7 @@ namespace Rendario.SocketLibrary
 				return;
 			try
 			{
-				foreach(BasicTcpSocket basicTcpSocket in _connections)
+				foreach(BasicTcpSocket basicTcpSocket in _connections.Clone() as ArrayList)
 				{
 					if(basicTcpSocket.Connected)
 						basicTcpSocket.Send(message);
@@ -261,7 +266,7 @@ namespace Rendario.SocketLibrary
 				return;
 			try
 			{
-				foreach(BasicTcpSocket basicTcpSocket in _connections)
+				foreach(BasicTcpSocket basicTcpSocket in _connections.Clone() as ArrayList)
 				{
 					if(basicTcpSocket.Connected)
 						basicTcpSocket.Send(message,length);
@@ -284,7 +289,7 @@ namespace Rendario.SocketLibrary
 				return;
 			try
 			{
-				foreach(BasicTcpSocket basicTcpSocket in _connections)
+				foreach(BasicTcpSocket basicTcpSocket in _connections.Clone() as ArrayList)
 				{
 					if(basicTcpSocket.Handle == socketHandle)
 					{
@@ -311,7 +316,7 @@ namespace Rendario.SocketLibrary
 				return;
 			try
 			{
-				foreach(BasicTcpSocket basicTcpSocket in _connections)
+				foreach(BasicTcpSocket basicTcpSocket in _connections.Clone() as ArrayList)
 				{
 					if(basicTcpSocket.Handle == socketHandle)
 					{
@@ -332,6 +337,9 @@ namespace Rendario.SocketLibrary
 		{
 			try
 			{
+				// the accept that StopListen ended
+				if(!_listening)
+					return;
 				Socket newClientSocket = _socket.EndAccept(asyn);
 				BasicTcpSocket basicClient = new BasicTcpSocket(newClientSocket);
 				basicClient.SocketMessageAvailable +=new BasicTcpSocket.SocketMessageAvailableHandler(newBasicTcpSocket_SocketMessageAvailable);
@@ -358,8 +366,12 @@ namespace Rendario.SocketLibrary
 			}
 			finally
 			{
-				if(_listening)
-					_socket.BeginAccept(new AsyncCallback(OnClientConnect),null);
+				// StopListen, synchronized on this, cannot close the socket between the test and the call
+				lock(this)
+				{
+					if(_listening)
+						_socket.BeginAccept(new AsyncCallback(OnClientConnect),null);
+				}
 			}
 		}
 
@@ -373,7 +385,7 @@ namespace Rendario.SocketLibrary
 		}
 		private void RemoveAllClientSocketEvents()
 		{
-			foreach(BasicTcpSocket objBasicTcpSocket in _connections)
+			foreach(BasicTcpSocket objBasicTcpSocket in _connections.Clone() as ArrayList)
 			{
 				RemoveEvents(objBasicTcpSocket);
 			}
