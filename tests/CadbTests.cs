@@ -46,6 +46,18 @@ namespace Rendario.Tests
       Assert.True(player.IsUndefined());
 
       Assert.IsType<NullField>(Create(2, 0, null));
+      Assert.IsType<VarStringField>(Create(1 | Field.CriterionFlag, 0, null));
+    }
+
+    [Fact]
+    public void ClosedBaseIsNotFoundAndItsSlotIsReused()
+    {
+      Base first = new ChessDataProBase(null, "first.cdb");
+      int index = BaseCollection.BaseAdd(0, "first.cdb", first, -1);
+      Assert.Same(first, BaseCollection.BaseFind(0, "first.cdb"));
+      BaseCollection.BaseClose(first);
+      Assert.Null(BaseCollection.BaseFind(0, "first.cdb"));
+      Assert.Equal(index, BaseCollection.BaseAdd(0, "second.cdb", new ChessDataProBase(null, "second.cdb"), -1));
     }
 
     private static byte[] GameBody()

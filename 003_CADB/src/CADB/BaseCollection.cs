@@ -84,7 +84,10 @@ namespace Rendario.Chess.CADB
             foreach (BaseCollectionItem item in baselist)
             {
                 if (item.BaseInstance == baseInstance && baseInstance != null)
+                {
+                    item.BaseInstance = null;
                     return;
+                }
             }
 
             throw (new Exception("BASE_DeleteNotRegisteredBase"));

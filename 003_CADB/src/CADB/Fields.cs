@@ -81,7 +81,7 @@ namespace Rendario.Chess.CADB
             if ( (fi.Type & 0xFFFEFFFFL) >= Field.NFieldTypes)
                 throw (new Exception("RECORD_UnsupportedFieldType"));
 
-			switch( fi.Type)
+			switch( (int)(fi.Type & 0xFFFEFFFFL))
 			{
 				case 0:
 					if( fi.Param == null) throw ( new  Exception("RECORD_NoSubPatternForLibField"));
