@@ -47,6 +47,8 @@ namespace Rendario.Tests
       public bool Flag { get { return flag; } set { flag = value; } }
       [Options(Default = "x")]
       public string name;
+      [Options]
+      public string note;
     }
 
     [Fact]
@@ -87,6 +89,16 @@ namespace Rendario.Tests
       Assert.Equal("1:00:05", Utils.MillisecondsToString(3605000));
       Assert.Equal(3665, Utils.StringToSeconds("1:01:05"));
       Assert.Equal(7, Utils.StrToIntDef("x", 7));
+
+      // a name a pixel too wide is shortened, whatever its average character width
+      using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(10, 10))
+      using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+      using (System.Drawing.Font font = new System.Drawing.Font("Tahoma", 9, System.Drawing.FontStyle.Regular))
+      {
+        string name = "Kasparov, Garry - Karpov, Anatoly; World Championship Match";
+        int width = (int)g.MeasureString(name, font).Width;
+        Assert.EndsWith("...", Utils.DottedString(name, g, font, width - 1));
+      }
     }
 
     [Fact]
@@ -104,6 +116,10 @@ namespace Rendario.Tests
       Assert.Equal("Only", locale["Only"]);
       Assert.Equal("Missing", locale["Missing"]);
       File.Delete(file);
+
+      LocaleManager none = new LocaleManager(null);
+      none.ActiveLanguage = "RUS";
+      Assert.Null(none.ActiveLanguage);
     }
 
     private class UserData: IUserData

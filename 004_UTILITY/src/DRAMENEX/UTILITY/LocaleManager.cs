@@ -100,7 +100,7 @@ namespace Rendario.Utility
       }
       set
       {
-        if (value == null)
+        if (value == null || languages == null)
           return;
           
         int lang = Array.IndexOf(languages, value);

@@ -98,7 +98,7 @@ namespace Rendario.Utility
       else if (info is PropertyInfo)
         val = ((PropertyInfo)info).GetValue(target, null);
 
-      string sval = val.ToString();
+      string sval = Convert.ToString(val);
       
       bw.Write(targetIndex);
       bw.Write(mi.Name);
@@ -140,6 +140,8 @@ namespace Rendario.Utility
             val = Boolean.Parse(sval);
           else if (valueType == typeof(int))
             val = Int32.Parse(sval);
+          else if (valueType.IsPrimitive)
+            val = Convert.ChangeType(sval, valueType);
 
           if (fi != null)
             fi.SetValue(target, val);

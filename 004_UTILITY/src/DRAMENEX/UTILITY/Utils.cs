@@ -90,7 +90,7 @@ namespace Rendario.Utility
       if (full_width <= maxWidth)
         return str;
 
-      int avgCharWidth = full_width / str.Length;
+      int avgCharWidth = (full_width + str.Length - 1) / str.Length;
       int cut = maxWidth / avgCharWidth - 2;
       if (font.Style == FontStyle.Italic)
         cut -= 2;
