@@ -97,6 +97,11 @@ namespace Rendario.Tests
       Assert.Equal("( O-O ( Kd8 ) Ke7 ) ", nota.MSString);
       Assert.Contains(nota.Board[0x00], new byte[] { Figures.WRook, Figures.WUncastlingRook });
       Assert.Equal("good", nota.AntGetComment(5, 0));
+
+      byte[] kingSideOnly = GameBody();
+      kingSideOnly[1 + 72 + 2] = 1;                     // castling: K, both rooks at home
+      field.FieldProcessor(0, kingSideOnly, null);
+      Assert.Contains(" w K ", nota.StartEPD);
     }
 
     [Fact]

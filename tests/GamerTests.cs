@@ -139,6 +139,7 @@ namespace Rendario.Tests
       Assert.Contains("{good}", written);
       Assert.Contains("1.e4 e5 {good} 2.Nf3 ( 2.f4 exf4 ) Nc6 {[%clk 0:01:40]} 1-0", written);
       Assert.Contains("[%clk 0:01:40]", written);
+      Assert.Equal(written, Encoding.ASCII.GetString(new PGNReader(reader).WritePGNToBuffer()));
 
       PGNReader zeros = new PGNReader();
       Assert.Equal(ErrorType.Ok, zeros.ReadPGN(Encoding.ASCII.GetBytes("1. e4 e5 2. Nf3 Nc6 3. Bc4 Bc5 4. 0-0 Nf6 1-0\n"), new Dictionary<string, string>()));
@@ -158,6 +159,11 @@ namespace Rendario.Tests
       tags["SetUp"] = "1";
       Assert.Equal(ErrorType.Ok, reader.ReadPGN(Encoding.ASCII.GetBytes("1. e4 Kd7 *\n"), tags));
       Assert.StartsWith("4k3/8/8/8/8/8/4P3/4K3 w", reader.StartEPD);
+
+      Assert.Equal(ErrorType.Ok, reader.ReadPGN(Encoding.ASCII.GetBytes("1.\ne4 Kd7 *\n"), tags));
+      Assert.Equal(new string[] { "e4", "Kd7" }, reader.GetNota());
+      Assert.Equal(ErrorType.Ok, reader.ReadPGN(Encoding.ASCII.GetBytes("1-0\n"), tags));
+      Assert.Equal("1-0", reader.PGNResult);
     }
 
     [Fact]

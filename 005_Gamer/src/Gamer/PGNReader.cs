@@ -77,6 +77,7 @@ namespace Rendario.Chess.Gamer
 		public PGNReader(PGNReader from)
 			: base(from)
 		{
+			pgnResult = from.pgnResult;
 			foreach (KeyValuePair<string, string> kvp in from.tags)
 			{
 				tags.Add(kvp.Key, kvp.Value);
@@ -289,12 +290,12 @@ namespace Rendario.Chess.Gamer
 							if (bFen)
 							{		// the very beginning for FEN only
 								int pos = i;
-								while (Char.IsDigit(line[pos])) pos++;		// skip integer
+								while (pos < line.Length && Char.IsDigit(line[pos])) pos++;		// skip integer
 
 								int chisl = Convert.ToInt32(line.Substring(i, pos - i));	// 1..100500
 								int num = 0;
 
-								while (line[pos++] == '.')
+								while (pos < line.Length && line[pos++] == '.')
 									num++;			// black gap
 								if (num == 1)
 								{
@@ -304,8 +305,8 @@ namespace Rendario.Chess.Gamer
 								{
 									movesOffset = 2 * (chisl - 1) + 1;
 								}
-								else
-								{
+								else if (line[pos - 1] != '-' && line[pos - 1] != '/')
+								{	// no dots and no result ("1-0", "0-1", "1/2-1/2")
 									return ErrorType.Invalid;
 								}
 

@@ -79,7 +79,7 @@ namespace Rendario.Chess.Gamer
 	    /// </summary>
 	    public static byte GetCellColor(byte cell)
 	    {
-		    if ((cell/16 + cell%16)%2==0) return 0; else return 1;
+		    if ((cell/16 + cell%16)%2==0) return 1; else return 0;
 	    }
 
         public static bool In18(char c)

@@ -46,6 +46,9 @@ namespace Rendario.Chess.Gamer
 					if (currentChar == ' ') {
 						cmd = buf.ToString ();
 						state = 2;
+					} else if (currentChar == ';') { // a command with no operand
+						this.commands.Add (new EPDCommand (buf.ToString (), ""));
+						state = 0;
 					} else {
 						buf.Append (currentChar);
 					}

@@ -38,16 +38,19 @@ namespace Rendario.Chess.Gamer
 
 			StreamReader sr = System.IO.File.OpenText (filename);
 			String line;
-			while ((line = sr.ReadLine ()) != null) {
-				EPDEntry entry = new EPDEntry (line);
-				if (this.reader != null)
-					this.reader (entry);
-				else
-					this.epdEntries.Add (entry);
+			try {
+				while ((line = sr.ReadLine ()) != null) {
+					EPDEntry entry = new EPDEntry (line);
+					if (this.reader != null)
+						this.reader (entry);
+					else
+						this.epdEntries.Add (entry);
 
-				this.count++;
+					this.count++;
+				}
+			} finally {
+				sr.Close ();
 			}
-			sr.Close ();
 		}
 
 		public int Count {

@@ -840,10 +840,11 @@ namespace Rendario.Chess.Gamer
 				}
 			}
 
-			if ((castlings & 1) != 0) this.piece[12] = Figures.WUncastlingRook;  //Разрешаем K
-			if ((castlings & 2) != 0) this.piece[13] = Figures.WUncastlingRook;  //Разрешаем Q
-			if ((castlings & 4) != 0) this.piece[28] = Figures.BUncastlingRook;  //Разрешаем k
-			if ((castlings & 8) != 0) this.piece[29] = Figures.BUncastlingRook;  //Разрешаем q
+			// the rook on its square, whichever slot the scan gave it; ToBoard puts the slots right
+			if ((castlings & 1) != 0) this.piece[this.place[12] == 0x07 ? 12 : 13] = Figures.WUncastlingRook;  //Разрешаем K
+			if ((castlings & 2) != 0) this.piece[this.place[12] == 0x00 ? 12 : 13] = Figures.WUncastlingRook;  //Разрешаем Q
+			if ((castlings & 4) != 0) this.piece[this.place[28] == 0x77 ? 28 : 29] = Figures.BUncastlingRook;  //Разрешаем k
+			if ((castlings & 8) != 0) this.piece[this.place[28] == 0x70 ? 28 : 29] = Figures.BUncastlingRook;  //Разрешаем q
 
 			ToBoard();
 		}
