@@ -115,8 +115,12 @@ namespace Rendario.Tests
       Rules next = new Rules();
       next.LoadFEN("4k3/8/8/8/8/8/8/4K3 w - - 0 1");
       board.Position = next;
-      for (end = DateTime.Now.AddSeconds(1); DateTime.Now < end; System.Threading.Thread.Sleep(10))
+      end = DateTime.Now.AddSeconds(1);
+      while (DateTime.Now < end)
+      {
         Application.DoEvents();
+        System.Threading.Thread.Sleep(10);
+      }
       Assert.StartsWith("4k3/8/8/8/8/8/8/4K3 w", board.Position.EPD);
     }
 

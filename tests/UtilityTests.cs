@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -91,9 +92,9 @@ namespace Rendario.Tests
       Assert.Equal(7, Utils.StrToIntDef("x", 7));
 
       // a name a pixel too wide is shortened, whatever its average character width
-      using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(10, 10))
-      using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
-      using (System.Drawing.Font font = new System.Drawing.Font("Tahoma", 9, System.Drawing.FontStyle.Regular))
+      using (Bitmap bitmap = new Bitmap(10, 10))
+      using (Graphics g = Graphics.FromImage(bitmap))
+      using (Font font = new Font("Tahoma", 9, FontStyle.Regular))
       {
         string name = "Kasparov, Garry - Karpov, Anatoly; World Championship Match";
         int width = (int)g.MeasureString(name, font).Width;
