@@ -41,7 +41,7 @@ namespace Rendario.Controls
 			}
 		}
 
-		private static Size defaultSize = new System.Drawing.Size(200, 200);
+		private static Size defaultSize = new Size(200, 200);
 		private SelectableElementCollection elements;
 		// пенцыл для рисования рамки
 		private static Pen blackPen = new Pen(Color.Black);
@@ -75,20 +75,20 @@ namespace Rendario.Controls
 		// изменяет размеры буфера, сопсян копирует при необходимости
 		private void ResizeBuffer(Size size, bool redraw)
 		{
-			Bitmap oldBuffer = new Bitmap(size.Width, size.Height, 
+			Bitmap newBuffer = new Bitmap(size.Width, size.Height, 
 				PixelFormat.Format24bppRgb);
 			if (buffer != null) 
 			{
 				if (redraw)
 				{
-					Graphics g = Graphics.FromImage(oldBuffer);
+					Graphics g = Graphics.FromImage(newBuffer);
 					g.DrawImage(buffer, 0, 0);
 					g.Dispose();
 				}
 
 				buffer.Dispose();
 			}
-			buffer = oldBuffer;
+			buffer = newBuffer;
 		}
 
 		protected override void OnPaintBackground(PaintEventArgs e) { }
@@ -203,7 +203,7 @@ namespace Rendario.Controls
 			contentSize.Height += 2;
 
 			// изменяем размер буфера и перерисовываем
-			ResizeBuffer(new Size(contentSize.Width, contentSize.Height), false);
+			ResizeBuffer(contentSize, false);
 
 			// адаптируем контролл
 			ScrollBounds = contentSize;

@@ -109,13 +109,13 @@ namespace Rendario.Controls
 		private bool invert;
 
 		/// <summary>
-		/// Показывать ли подсказку баварского слона
+		/// Показывать ли подсветку возможных ходов
 		/// </summary>
 		private bool showHighlighted;
 
 		/// <summary>
-		/// Разрешается ли сделать ход в заблокированном состоянии (как в восточных шахматах,
-		/// но только в гамбите)
+		/// Разрешается ли выбрать фигуру в заблокированном состоянии
+		/// (заранее, пока ходит соперник)
 		/// </summary>
 		private bool allowPreselect;
 
@@ -280,7 +280,7 @@ namespace Rendario.Controls
 		}
 
 		/// <summary>
-		/// Показывать ли подсказку баварского слона
+		/// Показывать ли подсветку возможных ходов
 		/// </summary>
 		public bool ShowHighlighted
 		{
@@ -298,8 +298,8 @@ namespace Rendario.Controls
 		}
 
 		/// <summary>
-		/// Разрешается ли сделать ход в заблокированном состоянии (как в восточных шахматах,
-		/// но только в гамбите)
+		/// Разрешается ли выбрать фигуру в заблокированном состоянии
+		/// (заранее, пока ходит соперник)
 		/// </summary>
 		public bool AllowPreselect
 		{
@@ -316,7 +316,7 @@ namespace Rendario.Controls
 		public event EventHandler BlinkEnded;
 
 		/// <summary>
-		/// Обработчик превращения пешки
+		/// Обработчик хода, сделанного на доске
 		/// </summary>
 		public event MoveMadeEventHandler MoveMade;
 
@@ -382,7 +382,7 @@ namespace Rendario.Controls
 		}
 		#endregion Методы отрисовки Control-а
 
-		#region Обработка клавиатуры (для переключения подобных режимов в анализе)
+		#region Обработка клавиатуры (выбор клетки цифрами вертикали и горизонтали)
 		public event SelectCoordinateHandler CoordinateSelected;
 
 		protected override void OnKeyDown(KeyEventArgs e)
@@ -430,7 +430,7 @@ namespace Rendario.Controls
 		}
 		#endregion Обработка клавиатуры
 
-		#region Методы обработки полжения мыши
+		#region Методы обработки положения мыши
 		/// <summary>
 		/// Обработка нажатия левой кнопки мыши на доске
 		/// или активизация диалога для превращения
@@ -450,7 +450,7 @@ namespace Rendario.Controls
 				return;
 
 			byte cell = PointToByte(e.X, e.Y);
-			if (e.Button == System.Windows.Forms.MouseButtons.Left)
+			if (e.Button == MouseButtons.Left)
 				SetHoverCell(cell);
 			else
 				SetHoverCell(badCell);
@@ -479,15 +479,15 @@ namespace Rendario.Controls
 			// если был выбор фигуры для превращения
 			if (mode == BoardMode.Promotion)
 			{
-				if (e.X < promoRect.Left + indent || e.X > promoRect.Right - 9)
+				if (e.X < promoRect.Left + indent || e.X > promoRect.Right - indent)
 					return;
-				if (e.Y < promoRect.Top + indent || e.Y > promoRect.Bottom - 9)
+				if (e.Y < promoRect.Top + indent || e.Y > promoRect.Bottom - indent)
 					return;
-				int selectedSquare = (e.X - (promoRect.Left + 9)) / cellSize;
+				int selectedSquare = (e.X - (promoRect.Left + indent)) / cellSize;
 				if ((selectedSquare < 0) || (selectedSquare > 3))
 					return;
 
-				promotionMove.EPiece &= (byte)0xF8;
+				promotionMove.EPiece &= 0xF8;
 				promotionMove.EPiece |= (byte)(2 + selectedSquare);
 
 				mode = BoardMode.Board;
@@ -694,7 +694,7 @@ namespace Rendario.Controls
 			if (buffer == null)
 				return;
 
-			byte[] board = pos.Board;	// Обращение к свойству класса
+			byte[] board = pos.Board;
 
 			Graphics g = Graphics.FromImage(buffer);
 
@@ -746,8 +746,7 @@ namespace Rendario.Controls
 				int x1 = pt.X * cellSize + 1;
 				int y1 = (7 - pt.Y) * cellSize + 1;
 
-				// Расстояние N и смещения X, Y
-				double n = Math.Sqrt((x1 - x) * (x1 - x) + (y1 - y) * (y1 - y));
+				// Смещения X, Y
 				double nx = (x1 - x);
 				double ny = (y1 - y);
 
@@ -917,7 +916,7 @@ namespace Rendario.Controls
 		}
 
 		/// <summary>
-		/// Возбудить событие превращения пешки
+		/// Возбудить событие хода, сделанного на доске
 		/// </summary>
 		protected virtual void OnMoveMade(Move mv)
 		{
@@ -1016,7 +1015,7 @@ namespace Rendario.Controls
 
 			animatePosition = 0;
 
-			Point pt1 = Rendario.Chess.Gamer.Utils.ByteToColRow(mv.OldPos),
+			Point pt1 = Utils.ByteToColRow(mv.OldPos),
 				pt2 = Utils.ByteToColRow(mv.NewPos);
 			double n = Math.Sqrt((pt1.X - pt2.X) * (pt1.X - pt2.X) + (pt1.Y - pt2.Y) * (pt1.Y - pt2.Y));
 			animateInc = (int)(40 / n);

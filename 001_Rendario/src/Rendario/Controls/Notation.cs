@@ -35,7 +35,7 @@ namespace Rendario.Controls
 		public static SolidBrush mainLineBrush = new SolidBrush(Color.Black);
 		// first move brush
 		public static SolidBrush firstMoveBrush = new SolidBrush(Color.DarkBlue);
-		// simple variant brush
+		// variant brush
 		public static SolidBrush variantBrush = new SolidBrush(Color.Firebrick);
 		// simple variant brush
 		public static SolidBrush simpleBrush = new SolidBrush(Color.MediumSeaGreen);
@@ -108,32 +108,30 @@ namespace Rendario.Controls
 		}
 
 		/// adds comment element
-		System.Drawing.Point AddCommentElement(string txt, Font font, Brush brush,
-			System.Drawing.Point ep, int minX)
+		Point AddCommentElement(string txt, Font font, Brush brush,
+			Point ep, int minX)
 		{
 			CommentElement el = new CommentElement(txt, ep, graphics,
 				font, brush, minX, this.VisibleRectangle.Right - 2);
 			this.Elements.Add(el);
-			ep = el.EndPoint;
-			return ep;
+			return el.EndPoint;
 		}
 
 		/// adds move element
-		System.Drawing.Point AddMoveElement(int counter,
+		Point AddMoveElement(int counter,
 			string txt, Font font, Brush brush,
-			System.Drawing.Point ep, int minX)
+			Point ep, int minX)
 		{
 			MoveElement el = new MoveElement(txt, ep, graphics,
 				font, brush, minX, this.VisibleRectangle.Right - 2);
 			el.Counter = counter;
 			this.Elements.Add(el);
-			ep = el.EndPoint;
-			return ep;
+			return el.EndPoint;
 		}
 
 		/// adds branch
-		System.Drawing.Point AddBranchElements(int level,
-			ElementData[] branch, System.Drawing.Point ep,
+		Point AddBranchElements(int level,
+			ElementData[] branch, Point ep,
 			int minX, bool isSimple, int maxCounter)
 		{
 			Font font;
@@ -156,7 +154,7 @@ namespace Rendario.Controls
 			Brush b;
 			for (int i = 0; i < branch.Length; i++)
 			{
-				if (i == 0 && firstMove != false)
+				if (i == 0 && firstMove)
 					b = firstMoveBrush;
 				else
 					b = brush;

@@ -159,7 +159,7 @@ namespace Rendario.Controls
 			nextPrevButton.Location = new Point( ( Width - 60 ) / 2, page1.Bottom + 2 );
 			nextPrevButton.Size = new Size( 60, Height - nextPrevButton.Top - 2 );
 			nextPrevButton.Text = "Next >";
-			nextPrevButton.Click += new System.EventHandler( this.nextPrevButton_Click );
+			nextPrevButton.Click += new EventHandler( this.nextPrevButton_Click );
 			Controls.Add( nextPrevButton );
 
 			selector = new BoardSelector( brdBitmapStr, pcsBitmapStr );
@@ -171,14 +171,14 @@ namespace Rendario.Controls
 			clearButton.Location = new Point( selector.Right + 2, selector.Top );
 			clearButton.Size = new Size( Width - selector.Width - 6, ( selector.Height - 2 ) / 2 );
 			clearButton.Text = "Clear";
-			clearButton.Click += new System.EventHandler( this.clearButton_Click );
+			clearButton.Click += new EventHandler( this.clearButton_Click );
 			page1.Controls.Add( clearButton );
 
 			initialButton = new Button();
 			initialButton.Location = new Point( selector.Right + 2, clearButton.Bottom + 2 );
 			initialButton.Size = new Size( Width - selector.Width - 6, ( selector.Height - 2 ) / 2 );
 			initialButton.Text = "Initial";
-			initialButton.Click += new System.EventHandler( this.initialButton_Click );
+			initialButton.Click += new EventHandler( this.initialButton_Click );
 			page1.Controls.Add( initialButton );
 
 			castlingsLabel = new Label();

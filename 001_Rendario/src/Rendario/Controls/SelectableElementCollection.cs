@@ -19,7 +19,7 @@ namespace Rendario.Controls
 			set
 			{
 				// не смена ли это?
-				if ((object)this.selectedElement == (object)value)
+				if (selectedElement == value)
 				{
 					return;
 				}

@@ -35,7 +35,7 @@ namespace Rendario.Controls
 		byte[] board = null;
 		// board selector, used to put chess pieces with mouse clicking
 		BoardSelector selector = null;
-		// banner main menu
+		// context menu
 		ContextMenu contextMenu;
 		MenuItem miClear; // clear
 		MenuItem miInitial; // initial position
@@ -228,31 +228,31 @@ namespace Rendario.Controls
 				return;
 			switch (selector.Selected)
 			{
-				case 0:
+				case BoardSelector.Arrow:
 					if (selectedCell != 136)
 					{
 						if (sq == selectedCell)
 							return;
-						if (board[(int)sq] == 0)
+						if (board[sq] == 0)
 						{
-							board[(int)sq] = board[(int)selectedCell];
-							board[(int)selectedCell] = 0;
+							board[sq] = board[selectedCell];
+							board[selectedCell] = 0;
 						}
 						selectedCell = sq;
 					}
-					else if (board[(int)sq] > 0)
+					else if (board[sq] > 0)
 					{
 						selectedCell = sq;
 					}
 
 					break;
-				case 16:
-					board[(int)sq] = 0;
+				case BoardSelector.Eraser:
+					board[sq] = 0;
 					if (sq == selectedCell)
 						selectedCell = 136;
 					break;
 				default:
-					board[(int)sq] = selector.Selected;
+					board[sq] = selector.Selected;
 					break;
 			}
 			RedrawAll();
@@ -301,7 +301,7 @@ namespace Rendario.Controls
 			pcsSize = pcsBitmap.Height;
 			if (imgAttr != null)
 				imgAttr.Dispose();
-			imgAttr = new System.Drawing.Imaging.ImageAttributes();
+			imgAttr = new ImageAttributes();
 			imgAttr.SetColorKey(pcsBitmap.GetPixel(0, 0), pcsBitmap.GetPixel(0, 0));
 			FillPcsRects();
 			RedrawAll();

@@ -119,34 +119,34 @@ namespace Rendario.Controls
 				else
 				{
 					//узнаем длину слова
-					SizeF mySize = g.MeasureString((string)words[i], font);
-					int Size = (int)Math.Ceiling(mySize.Width);
-					int curHeight = (int)Math.Ceiling(mySize.Height);
+					SizeF wordSize = g.MeasureString((string)words[i], font);
+					int wordWidth = (int)Math.Ceiling(wordSize.Width);
+					int curHeight = (int)Math.Ceiling(wordSize.Height);
 					if (curHeight < fontHeight)
 					{
 						curHeight = fontHeight;
 					}
 					//есть ли место на текущей строке?
-					if (Size <= W) 
+					if (wordWidth <= W) 
 					{
 						//добавляем слово в кучу, и уменьшаем ширину свободного пространства
 						rebuilded.Append(words[i]);
-						W -= Size;
+						W -= wordWidth;
 					} 
 					else //нету - проверяем, может на новой строчке поместится
 					{
-						if (Size <= maxX - minX)
+						if (wordWidth <= maxX - minX)
 						{
 							// выбрасываем то, что мы накопили
 							tmp = rebuilded.ToString();
 							sizef = g.MeasureString(tmp, font);
-							int bla = (int)Math.Ceiling(sizef.Width);
+							int width = (int)Math.Ceiling(sizef.Width);
 							fragments.Add(new StringAndPos(tmp, X, Y));
 
 							// расширяем область
-							region.Union(new Rectangle(X, Y, bla, curHeight));
+							region.Union(new Rectangle(X, Y, width, curHeight));
 							// сохраняем координаты текущей позиции
-							endPoint = new Point(X + bla, Y);
+							endPoint = new Point(X + width, Y);
 							X = minX;
 							Y += curHeight;
 							W = maxX - minX;
@@ -156,21 +156,21 @@ namespace Rendario.Controls
 
 						} else // если можно и новой и разбить
 						{
-							string mystring = (string)words[i];
+							string word = (string)words[i];
 							int k = 0;
-							while (((int)g.MeasureString(mystring.Substring(0, k), font).Width)<W) k++;
+							while (((int)g.MeasureString(word.Substring(0, k), font).Width)<W) k++;
 							//Получается что строчка не достаточно длинная.. уменьшим ее
 							if (k > 0) k--;
-							words[i] = mystring.Substring(k);
-							rebuilded.Append(mystring.Substring(0, k));
+							words[i] = word.Substring(k);
+							rebuilded.Append(word.Substring(0, k));
 							tmp = rebuilded.ToString();
-							int bla = (int) Math.Ceiling((double)g.MeasureString(tmp, font).Width);
+							int width = (int)Math.Ceiling(g.MeasureString(tmp, font).Width);
 
 							fragments.Add(new StringAndPos(tmp, X, Y));
 							// расширяем область
-							region.Union(new Rectangle(X, Y, bla, curHeight));
+							region.Union(new Rectangle(X, Y, width, curHeight));
 							// сохраняем координаты текущей позиции
-							endPoint = new Point(X + bla, Y);
+							endPoint = new Point(X + width, Y);
 							X = minX;
 							Y += curHeight;
 							W = maxX - minX;
