@@ -85,7 +85,7 @@ namespace Rendario.SocketLibrary
 			}
 		}
 		public event ClientExceptionHandler OnClientException;
-		private void RaiseClientExceptionException(int errorCode,string errorMessage,string exceptionType)
+		private void RaiseClientException(int errorCode,string errorMessage,string exceptionType)
 		{
 			if(OnClientException !=null)
 			{
@@ -175,11 +175,11 @@ namespace Rendario.SocketLibrary
 			{
 				switch(sockEx.ErrorCode)
 				{
-					case(10061):
+					case(ErrorCode.ConnectionRefused):
 						errorDuringConnection = true;
 						RaisePortFailedEvent();
 						break;
-					case(11004):
+					case(ErrorCode.NoDataOfRequestedType):
 						errorDuringConnection = true;
 						RaiseHostFailedEvent();
 						break;
@@ -192,17 +192,17 @@ namespace Rendario.SocketLibrary
 			catch(ArgumentNullException e)
 			{
 				errorDuringConnection = true;
-				RaiseClientExceptionException(-1,e.Message,e.GetType().Name);
+				RaiseClientException(-1,e.Message,e.GetType().Name);
 			}
 			catch(NullReferenceException e)
 			{
 				errorDuringConnection = true;
-				RaiseClientExceptionException(-1,e.Message,e.GetType().Name);
+				RaiseClientException(-1,e.Message,e.GetType().Name);
 			}
 			catch(Exception e)
 			{
 				errorDuringConnection = true;
-				RaiseClientExceptionException(-1,e.Message,e.GetType().Name);
+				RaiseClientException(-1,e.Message,e.GetType().Name);
 			}
 				#endregion
 			if(!errorDuringConnection)
@@ -226,7 +226,7 @@ namespace Rendario.SocketLibrary
 				}
 				catch(Exception e)
 				{
-					RaiseClientExceptionException(-1,e.Message,e.GetType().Name);
+					RaiseClientException(-1,e.Message,e.GetType().Name);
 				}
 				_socket.Close();
 			}
@@ -266,9 +266,7 @@ namespace Rendario.SocketLibrary
 				&& buffer.Length > 0 
 				&& length !=0 )
 			{
-				BasicTcpSocket basicSocket = new BasicTcpSocket(_socket);
-				basicSocket.DataBuffer = buffer;
-				_socket.Send	(buffer,length, SocketFlags.None);
+				_socket.Send(buffer,length, SocketFlags.None);
 				return true;
 			}
 			else
@@ -300,7 +298,7 @@ namespace Rendario.SocketLibrary
 			}
 			catch(Exception e)
 			{
-				RaiseClientExceptionException(-1,e.Message,e.GetType().FullName);
+				RaiseClientException(-1,e.Message,e.GetType().FullName);
 			}
 		}
 
@@ -327,7 +325,7 @@ namespace Rendario.SocketLibrary
 			}
 			catch(SocketException sockEx)
 			{
-				if(sockEx.ErrorCode == 10054)	// Error code for Connection reset by peer
+				if(sockEx.ErrorCode == ErrorCode.ConnectionReset)
 				{
 					RaiseNewSocketDisconnectEvent();
 				}
@@ -338,7 +336,7 @@ namespace Rendario.SocketLibrary
 			}
 			catch(Exception e)
 			{
-				RaiseClientExceptionException(-1,e.Message,e.GetType().FullName);
+				RaiseClientException(-1,e.Message,e.GetType().FullName);
 			}
 		}
 
@@ -360,7 +358,7 @@ namespace Rendario.SocketLibrary
 			}
 			catch(Exception e)
 			{
-				RaiseClientExceptionException(-1,e.Message,e.GetType().FullName);
+				RaiseClientException(-1,e.Message,e.GetType().FullName);
 			}
 		}
 		#endregion

@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 namespace Rendario.SocketLibrary
 {
 	/// <summary>
-	/// Lets make low-level TCP/IP chat server.
+	/// Low-level TCP/IP server: accepts clients, receives, sends and broadcasts.
 	/// </summary>
 	public class TcpServer
 	{
@@ -117,7 +117,7 @@ namespace Rendario.SocketLibrary
 		public const int MAXPENDINGCONNECTIONS = 10;
 		public const int DEFAULTPORT = 26626;
 		#endregion
-		#region Properies
+		#region Properties
 		/// <summary>
 		/// Gets or sets local port.
 		/// </summary>
@@ -230,7 +230,6 @@ namespace Rendario.SocketLibrary
 				RemoveAllClientSocketEvents();
 				_connections.Clear();
 				_socket.Close();
-				_socket = null;
 				_socket = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
 				RaiseServerShutDownEvent(this);
 			}
