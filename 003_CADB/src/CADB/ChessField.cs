@@ -59,8 +59,7 @@ namespace Rendario.Chess.CADB
 
 		public void Push()
 		{
-            PListElement tmp = (PListElement)Clone();
-            stack.Push(tmp);
+            stack.Push(Clone());
 		}
 
 		public void Pop()
@@ -75,7 +74,7 @@ namespace Rendario.Chess.CADB
 		}
 	}	// class PList
 
-	// ----------------- Other constants --------------------------
+	// ----------------- Packed game body field ------------------
 	public class ChessField: Field
 	{
 		const int CA2_FIRST_SPECIAL_CODE          = 0xCF;
@@ -297,14 +296,14 @@ namespace Rendario.Chess.CADB
                                     case CA2_PIECE0_MOVE + 16:
                                     case CA2_PIECE0_MOVE + 17:
                                         {
-                                            ushort i0 = (byte)((pl.Black ? 18 : 0) + b - CA2_PIECE0_MOVE);
-                                            ushort item = pl.List[i0];
+                                            ushort slot = (byte)((pl.Black ? 18 : 0) + b - CA2_PIECE0_MOVE);
+                                            ushort item = pl.List[slot];
                                             el.type = ElementType.Move;
                                             el.Piece = (byte)(item >> 8);
                                             el.From = (byte)(item & 0xff);
                                             el.To = (byte)((el.From + data[i++]) & 0xff & ~0x88);
 
-                                            pl.List[i0] = (ushort)((item & 0xff00) | el.To);
+                                            pl.List[slot] = (ushort)((item & 0xff00) | el.To);
 
                                             pl.Black = !pl.Black;
                                             game.GameAddElement(el);
@@ -348,9 +347,7 @@ namespace Rendario.Chess.CADB
                                             el.type = ElementType.Text;
 
                                             byte [] tempEncoded = Encoding.Convert(Encoding.Default, Encoding.Unicode, data, i, 1);
-
-                                            string temp = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
-                                            el.text = temp;
+                                            el.text = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
 
                                             i++;
                                             game.GameAddElement(el);
@@ -361,9 +358,7 @@ namespace Rendario.Chess.CADB
                                             el.type = ElementType.Text;
 
                                             byte [] tempEncoded = Encoding.Convert(Encoding.Default, Encoding.Unicode, data, i, 2);
-
-                                            string temp = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
-                                            el.text = temp;
+                                            el.text = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
 
                                             i += 2;
                                             game.GameAddElement(el);
@@ -377,9 +372,7 @@ namespace Rendario.Chess.CADB
                                             j = data[i++];
 
                                             byte [] tempEncoded = Encoding.Convert(Encoding.Default, Encoding.Unicode, data, i, j);
-
-                                            string temp = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
-                                            el.text = temp;
+                                            el.text = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
 
                                             i += j;
                                             game.GameAddElement(el);
@@ -390,14 +383,12 @@ namespace Rendario.Chess.CADB
                                             int j;
 
                                             el.type = ElementType.Text;
-                                            j = data[i] + 256 * data[i + 1] + CriterionFlag * data[i + 2] + 256 * 256 * 256 * data[i + 3];
+                                            j = data[i] + 256 * data[i + 1] + 256 * 256 * data[i + 2] + 256 * 256 * 256 * data[i + 3];
 
                                             i += 4;
 
                                             byte [] tempEncoded = Encoding.Convert(Encoding.Default, Encoding.Unicode, data, i, j);
-
-                                            string temp = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
-                                            el.text = temp;
+                                            el.text = Encoding.Unicode.GetString(tempEncoded, 0, tempEncoded.Length);
 
                                             i += j;
                                             game.GameAddElement(el);

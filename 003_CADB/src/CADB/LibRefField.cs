@@ -14,7 +14,7 @@ namespace Rendario.Chess.CADB
 		
 	    public LibRefField( FieldInfo fi): base( fi) 
 	    {
-		    BaseType = System.Int32.MaxValue;
+		    BaseType = int.MaxValue;
             sBase = null;
 		    pBase = null;
 		    RecNum = -1;
@@ -44,8 +44,7 @@ namespace Rendario.Chess.CADB
 		    if( BaseType >= BaseCollection.NBaseTypes)
                 throw (new Exception( "BASE_UnsupportedBaseType"));
 
-		    int i = 0;
-		    i = data[0] + 256 * data[1] + CriterionFlag * data[2];
+		    int i = data[0] + 256 * data[1] + 256 * 256 * data[2];
 
 		    switch( BaseType)
 		    {

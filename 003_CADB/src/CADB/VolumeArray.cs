@@ -76,7 +76,7 @@ namespace Rendario.Chess.CADB
             {
                 if (DirEntry.FATClusterAddr[i] != 0)
                 {
-                    br.ReadTo(DirEntry.FATClusterAddr[i], typeof(FATClusterStruct), (IReadable[])fc, 64);
+                    br.ReadTo(DirEntry.FATClusterAddr[i], typeof(FATClusterStruct), fc, 64);
                     for (int j = 0; j < 64; j++)
                     {
                         int k = i * 64 + j;
@@ -143,7 +143,7 @@ namespace Rendario.Chess.CADB
 		{
 			if( recordType == null) return null;			// return null for sequential arrays
 
-			IReadable obj = System.Activator.CreateInstance( recordType) as IReadable;
+			IReadable obj = Activator.CreateInstance( recordType) as IReadable;
 				
 			if( obj == null)
 				throw (new Exception("Record type must be IReadable"));
@@ -165,9 +165,9 @@ namespace Rendario.Chess.CADB
 
 		public override int ReadInt32()
 		{
-            BinaryReader br = new BinaryReader(ReadBytesToStream(4));
-            int value = br.ReadInt32();
-            br.Close();
+            BinaryReader reader = new BinaryReader(ReadBytesToStream(4));
+            int value = reader.ReadInt32();
+            reader.Close();
 
             return value;
         }
