@@ -33,8 +33,7 @@ namespace Rendario.Utility
     {
       get
       {
-        MenuItem[] res = GetCustomMenuItems();
-        return res;
+        return GetCustomMenuItems();
       }
     }
     
@@ -79,7 +78,7 @@ namespace Rendario.Utility
     {
       get 
       { 
-        return (Control[])this.controls.ToArray(typeof(Control)); ; 
+        return (Control[])this.controls.ToArray(typeof(Control));
       }
     }
 
@@ -186,7 +185,7 @@ namespace Rendario.Utility
     protected virtual void OnMenuChanged()
     {
       if (MenuChanged != null)
-        MenuChanged(this, System.EventArgs.Empty);
+        MenuChanged(this, EventArgs.Empty);
     }
   }
   
@@ -263,13 +262,13 @@ namespace Rendario.Utility
     protected void OnFormClose(VirtualForm who)
     {
       if (FormClose != null)
-        FormClose(who, System.EventArgs.Empty);
+        FormClose(who, EventArgs.Empty);
     }
     
     public void OnFormShow(VirtualForm who)
     {
       if (FormShow != null)
-        FormShow(who, System.EventArgs.Empty);
+        FormShow(who, EventArgs.Empty);
     }
     
     public VirtualForm ActiveForm
@@ -289,7 +288,7 @@ namespace Rendario.Utility
         f.ForceLanguageChanged();
     }
     
-    public void MenuClickHandler(object sender, System.EventArgs args)
+    public void MenuClickHandler(object sender, EventArgs args)
     {
       if (MenuClick != null)
         MenuClick(sender, args);
