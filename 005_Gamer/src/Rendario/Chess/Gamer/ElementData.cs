@@ -1,5 +1,3 @@
-using CADB=Rendario.Chess.CADB;
-
 namespace Rendario.Chess.Gamer
 {
     public class ElementData

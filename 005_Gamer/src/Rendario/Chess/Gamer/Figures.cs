@@ -127,7 +127,7 @@ namespace Rendario.Chess.Gamer
 	    /// </summary>
 	    public static Hashtable Codes;
 	    /// <summary>
-	    /// Используется для получения кода фигуры по коду
+	    /// Используется для получения символа фигуры по коду
 	    /// </summary>
 	    public static Hashtable Symbols;
 

@@ -246,7 +246,7 @@ namespace Rendario.Chess.Gamer
 
 			saveEnPassant = enPassant;
 			enPassant = 0;
-			if ((mv.SqPc & 0x80) != 0) return; // null move
+			if ((mv.SqPc & Masks.Null) != 0) return; // null move
 
 			Pc = (byte)(mv.EPiece & 7);
 
@@ -272,7 +272,7 @@ namespace Rendario.Chess.Gamer
 				piece[PcTo] = 0; // delete captured piece from piece list
 				place[PcTo] = 0x88; // put can promot flag
 			}
-			else if (Pc == 1)
+			else if (Pc == Figures.Pawn)
 			{
 				if (to == saveEnPassant)
 				{ // e.p. capture
@@ -309,7 +309,7 @@ namespace Rendario.Chess.Gamer
 				board[to] = ind;
 				return;
 			}
-			if (Pc != 4 && Pc != 6) return;
+			if (Pc != Figures.Rook && Pc != Figures.King) return;
 
 			if (Pc == Figures.Rook)	piece[p] = (byte)(Figures.WRook + color);
 			else
@@ -409,7 +409,7 @@ namespace Rendario.Chess.Gamer
 				Ind = board[ToSq + 8];
 				piece[Ind] = 0;
 				place[Ind] = 0x88; // признак можно превратить
-				m.EPiece |= 64;
+				m.EPiece |= Masks.Capture;
 			}
 			// e.p. capture
 			else if (Pc == Figures.Pawn)
@@ -449,7 +449,7 @@ namespace Rendario.Chess.Gamer
 				Pc1 = (byte)(Pc + color);
 				piece[p] = Pc1;
 				board[ToSq] = Pc1;
-				m.SqPc |= 8;
+				m.SqPc |= Masks.Promote;
 				return m;
 			}
 
@@ -532,9 +532,9 @@ namespace Rendario.Chess.Gamer
 			{ // цикл по всем фигурам противника
 				if (Figures.IsLong[ind])
 				{
-					for (int i = Gi1[ind]; i <= Gi2[ind]; i++)
+					for (int i = FirstAttackStep[ind]; i <= LastAttackStep[ind]; i++)
 					{
-						step = QqCC[i];
+						step = AttackSteps[i];
 						from = Sq + step;
 						while ((from & 0x88) == 0 && board[from] != Figures.Obstacle)
 						{
@@ -546,10 +546,10 @@ namespace Rendario.Chess.Gamer
 				}
 				else
 				{ // короткие фигуры
-					for (int i = Gi1[ind]; i <= Gi2[ind]; i++)
+					for (int i = FirstAttackStep[ind]; i <= LastAttackStep[ind]; i++)
 					{
-						if (OpCol == 0) from = Sq - QqCC[i];
-						else from = Sq + QqCC[i];
+						if (OpCol == 0) from = Sq - AttackSteps[i];
+						else from = Sq + AttackSteps[i];
 						if ((from & 0x88) == 0 && board[from] == pc) return true;
 					}
 				}
@@ -563,22 +563,22 @@ namespace Rendario.Chess.Gamer
 			if ((board[mv.OldPos] & 7) == Figures.Pawn)
 			{
 				if (mv.NewPos >> 4 == 0 || mv.NewPos >> 4 == 0x07)
-					mv.SqPc |= 8;
+					mv.SqPc |= Masks.Promote;
 			}
 			if (board[mv.NewPos] != Figures.Empty ||
 				((mv.EPiece & 7) == Figures.Pawn && ((mv.OldPos - mv.NewPos) & 1) == 1))
 			{
 				// рубка или e.p. capture
-				mv.EPiece |= 64;
+				mv.EPiece |= Masks.Capture;
 			}
 		}
 
-		public Move FormMove(byte pc, byte @from, byte to)
+		public Move FormMove(byte pc, byte from, byte to)
 		{
-			if (@from == 0xFF) return NullMove;
+			if (from == 0xFF) return NullMove;
 			Move m;
-			m.SqPc = (ushort)(to + (board[@from + 8] << 8));
-			m.OldSq = @from;
+			m.SqPc = (ushort)(to + (board[from + 8] << 8));
+			m.OldSq = from;
 			m.EPiece = pc;
 
 			FormPromCapFlags(ref m);
@@ -618,20 +618,20 @@ namespace Rendario.Chess.Gamer
 		public void FormSourceFlags(ref Move mv)
 		{
 			int j;
-			int from = (byte)(mv.OldSq & 0x77);
-			int to = (byte)(mv.SqPc & 0x77);
+			int from = mv.OldSq & 0x77;
+			int to = mv.SqPc & 0x77;
 			byte pc = board[from];
 
-			if ((mv.SqPc & 0x80) != 0)
+			if ((mv.SqPc & Masks.Null) != 0)
 			{ // null move
-				mv.EPiece |= 0x80;
+				mv.EPiece |= Masks.Valid;
 				return;
 			}
 
 			if ((pc & 7) != Figures.Pawn)
 			{ // Если фигура не пешка
 				mv.OldSq |= (byte)(NFlags(mv));
-				mv.EPiece |= 0x80;
+				mv.EPiece |= Masks.Valid;
 				return;
 			}
 
@@ -640,7 +640,7 @@ namespace Rendario.Chess.Gamer
 
 			if ((del & 15) == 0)
 			{
-				mv.EPiece |= 0x80;
+				mv.EPiece |= Masks.Valid;
 				return;
 			}
 
@@ -660,21 +660,21 @@ namespace Rendario.Chess.Gamer
 					// Если это пешка и ее хотят рубить другой пешкой
 					if (to == enPassant || board[to] != 0)
 					{
-						mv.OldSq |= 0x80;
+						mv.OldSq |= Masks.Digit;
 						break;
 					}
 				}
 				if (player == PlayerColor.White) j += 16;
 				else j -= 16;
 			}
-			mv.EPiece |= 0x80;
+			mv.EPiece |= Masks.Valid;
 		}
 
 		protected int NFlags(Move mv)
 		{
 			int i, x;
 			byte pieceTo, attacker, pc;
-			int lut;
+			int step;
 			pieceTo = mv.NewPos;
 			x = mv.OldPos;
 			pc = (byte)(mv.Piece | (player << 4));
@@ -700,12 +700,12 @@ namespace Rendario.Chess.Gamer
 						var ar = (AttackRec)AttackTab[ind];
 						if (ar != null && ar.PieceSet[pc])
 						{
-							lut = ar.Step;
-							i = (byte)(attacker + lut);
-							while (i != pieceTo && board[i] == 0) i += lut;
+							step = ar.Step;
+							i = (byte)(attacker + step);
+							while (i != pieceTo && board[i] == 0) i += step;
 							if (i == pieceTo)
-								if ((x & 7) == (attacker & 7)) flag |= 128;
-								else flag |= 8;
+								if ((x & 7) == (attacker & 7)) flag |= Masks.Digit;
+								else flag |= Masks.Letter;
 						}
 					}
 				}

@@ -19,7 +19,7 @@ namespace Rendario.Chess.Gamer
 
 
 		protected static int[] FirstSquare, LastSquare, DirectionsL, DirectionsH, FigureDirections,
-			PawnMoveDirections, PawnAttackDirections, KnightDirections, Gi1, Gi2, QqCC, PawnDir, Step2Squares, PPSquares;
+			PawnMoveDirections, PawnAttackDirections, KnightDirections, FirstAttackStep, LastAttackStep, AttackSteps, PawnDir, PawnStartRanks, PromotionRanks;
 		protected static byte[] initialPiece, initialPlace;
 		protected static Move OpenBracket, CloseBracket, NullMove;
 		protected static Hashtable AttackTab;
@@ -52,19 +52,20 @@ namespace Rendario.Chess.Gamer
 			// knight directions
 			KnightDirections = new int[] {31, 33, 18, -14, -31, -33, -18, 14};
 
-			// matrix of possible directions
-			Gi1 = new int[] {0, 1, 9, 1, 5, 1, 1, 5, 2};
-			Gi2 = new int[] {0, 2, 16, 4, 8, 8, 8, 8, 3};
-			QqCC = new int[] {0, 17, 15, -17, -15, 16, -16, 1, -1, -14, 14, -18, 18, -31, 31, -33, 33};
+			// attack steps of each piece: AttackSteps[FirstAttackStep[piece]..LastAttackStep[piece]]
+			FirstAttackStep = new int[] {0, 1, 9, 1, 5, 1, 1, 5, 2};
+			LastAttackStep = new int[] {0, 2, 16, 4, 8, 8, 8, 8, 3};
+			AttackSteps = new int[] {0, 17, 15, -17, -15, 16, -16, 1, -1, -14, 14, -18, 18, -31, 31, -33, 33};
 
 
 			// forward and backward moving of pawns
 			PawnDir = new int[] {16, -16};
 
-			// Second square
-			Step2Squares = new int[] { 16, 96 };
+			// ranks the pawns start on (and may step two squares from)
+			PawnStartRanks = new int[] { 16, 96 };
 
-			PPSquares = new int[] { 112, 0 };
+			// ranks the pawns promote on
+			PromotionRanks = new int[] { 112, 0 };
 
 			// initial piece placement
 			initialPiece = new byte[]

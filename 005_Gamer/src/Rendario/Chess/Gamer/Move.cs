@@ -112,7 +112,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public byte FPiece
 		{
-			get { if((SqPc & 0x08) != 0) return 1; else return (byte)(EPiece & 0x07);}
+			get { if((SqPc & Masks.Promote) != 0) return 1; else return (byte)(EPiece & 0x07);}
 		}
 
 		/// <summary>
@@ -120,7 +120,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool FCaptured
 		{
-			get { return (EPiece & 0x40) != 0;}
+			get { return (EPiece & Masks.Capture) != 0;}
 		}
 
 		/// <summary>
@@ -131,7 +131,7 @@ namespace Rendario.Chess.Gamer
 			get
 			{
 				int move = 0;
-				if( (EPiece & 0x07) == 6) move = (SqPc & 0x77) - (OldSq & 0x77);
+				if( (EPiece & 0x07) == Figures.King) move = (SqPc & 0x77) - (OldSq & 0x77);
 				if( move == 2) return 1;
 				if( move ==-2) return -1;
 				return 0;
@@ -143,7 +143,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool FPromotion
 		{
-			get { return (SqPc & 0x08) != 0; }
+			get { return (SqPc & Masks.Promote) != 0; }
 		}
 
 		/// <summary>
@@ -161,7 +161,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool FMate
 		{
-			get { return ((EPiece & 0x30)>>4) == 3; }
+			get { return ((EPiece & Masks.Mate)>>4) == 3; }
 		}
 
 		/// <summary>
@@ -169,7 +169,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool FCheck
 		{
-			get { return ((EPiece & 0x30)>>4) == 2; }
+			get { return ((EPiece & Masks.Mate)>>4) == 2; }
 		}
 
 		/// <summary>
@@ -177,7 +177,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool FStaleMate
 		{
-			get { return ((EPiece & 0x30)>>4) == 1; }
+			get { return ((EPiece & Masks.Mate)>>4) == 1; }
 		}
 
 		/// <summary>
@@ -185,7 +185,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool FShortAddDigit
 		{
-			get { return (OldSq & 0x80) != 0; }
+			get { return (OldSq & Masks.Digit) != 0; }
 		}
 
 		/// <summary>
@@ -193,7 +193,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool FShortAddLetter
 		{
-			get { return (OldSq & 0x08) != 0; }
+			get { return (OldSq & Masks.Letter) != 0; }
 		}
 
 		/// <summary>
@@ -201,7 +201,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public char FromLet
 		{
-			get { return (char) (97 + (OldSq & 0x07)); }
+			get { return (char) ('a' + (OldSq & 0x07)); }
 		}
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public char FromDig
 		{
-			get { return (char) (49 + ((OldSq >> 4) & 0x07)); }
+			get { return (char) ('1' + ((OldSq >> 4) & 0x07)); }
 		}
 
 		/// <summary>
@@ -217,7 +217,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public char ToLet
 		{
-			get { return (char) (97 + (SqPc & 0x07)); }
+			get { return (char) ('a' + (SqPc & 0x07)); }
 		}
 
 		/// <summary>
@@ -225,7 +225,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public char ToDig
 		{
-			get { return (char) (49 + ((SqPc >> 4) & 0x07)); }
+			get { return (char) ('1' + ((SqPc >> 4) & 0x07)); }
 		}
 
 		/// <summary>
@@ -241,7 +241,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool IsNull
 		{
-			get { return (SqPc & 0x80) != 0; }
+			get { return (SqPc & Masks.Null) != 0; }
 		}
 
 		/// <summary>
@@ -249,7 +249,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool IsOpen
 		{
-			get { return SqPc == 0xE000;}
+			get { return SqPc == Masks.Open;}
 		}
 
 		/// <summary>
@@ -257,7 +257,7 @@ namespace Rendario.Chess.Gamer
 		/// </summary>
 		public bool IsClose
 		{
-			get { return SqPc == 0xF000;}
+			get { return SqPc == Masks.Close;}
 		}
 
 		/// <summary>

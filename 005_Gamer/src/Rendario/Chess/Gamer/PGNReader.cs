@@ -292,18 +292,18 @@ namespace Rendario.Chess.Gamer
 								int pos = i;
 								while (pos < line.Length && Char.IsDigit(line[pos])) pos++;		// skip integer
 
-								int chisl = Convert.ToInt32(line.Substring(i, pos - i));	// 1..100500
+								int number = Convert.ToInt32(line.Substring(i, pos - i));	// 1..100500
 								int num = 0;
 
 								while (pos < line.Length && line[pos++] == '.')
 									num++;			// black gap
 								if (num == 1)
 								{
-									movesOffset = 2 * (chisl - 1);
+									movesOffset = 2 * (number - 1);
 								}
 								else if (num > 1)
 								{
-									movesOffset = 2 * (chisl - 1) + 1;
+									movesOffset = 2 * (number - 1) + 1;
 								}
 								else if (line[pos - 1] != '-' && line[pos - 1] != '/')
 								{	// no dots and no result ("1-0", "0-1", "1/2-1/2")
@@ -455,12 +455,12 @@ namespace Rendario.Chess.Gamer
 			}
 
 			byte pl = g.Player, op = (byte)(1 - g.Player);
-			int placeoffset = g.Player << 4;
+			int colorOffset = g.Player << 4;
 			#region
 			// castling
 			if (s[0] == '0')
 			{
-				int playcorofset = g.Player == 0 ? 0 : 112;
+				int backRank = g.Player == 0 ? 0 : 112;
 				int castlcount = 0;
 				for (int i = 0; i < s.Length; i++)
 				{
@@ -470,16 +470,16 @@ namespace Rendario.Chess.Gamer
 					}
 				}
 
-				from = playcorofset + 4;
+				from = backRank + 4;
 
 				// "short castling"
 				if (castlcount == 2)
 				{
-					if (g.Board[playcorofset + 7] != 0)
+					if (g.Board[backRank + 7] != 0)
 					{
-						pc = g.Board[playcorofset + 7 + 8];
-						pc1 = (byte)(playcorofset + 5);
-						pc2 = (byte)(playcorofset + 6);
+						pc = g.Board[backRank + 7 + 8];
+						pc1 = (byte)(backRank + 5);
+						pc2 = (byte)(backRank + 6);
 					}
 					else
 					{
@@ -488,17 +488,17 @@ namespace Rendario.Chess.Gamer
 				}
 				else if (castlcount == 3)
 				{
-					if (g.Board[playcorofset + 0] != 0)
+					if (g.Board[backRank + 0] != 0)
 					{
-						if (g.Board[playcorofset + 1] != 0)
+						if (g.Board[backRank + 1] != 0)
 						{
 							return ErrorType.Invalid;
 						}
 						else
 						{
-							pc = g.Board[playcorofset + 8];
-							pc1 = (byte)(playcorofset + 3);
-							pc2 = (byte)(playcorofset + 2);
+							pc = g.Board[backRank + 8];
+							pc1 = (byte)(backRank + 3);
+							pc2 = (byte)(backRank + 2);
 						}
 					}
 					else
@@ -537,14 +537,14 @@ namespace Rendario.Chess.Gamer
 					if (g.Board[to] == 0)
 					{
 						int mayPlace = to - GeneratorConsts.PawnDir[pl];
-						if (g.Board[mayPlace] == 1 + placeoffset)
+						if (g.Board[mayPlace] == 1 + colorOffset)
 						{			// pawn-shifted on 1 square
 							from = mayPlace;
 						}
 						else if (g.Board[mayPlace] == 0)
 						{		// pawn-shifted on 2 squares - need second check
 							mayPlace = mayPlace - GeneratorConsts.PawnDir[pl];
-							if (GeneratorConsts.Step2Squares[pl] == (mayPlace & 0x70) && g.Board[mayPlace] == 1 + placeoffset)
+							if (GeneratorConsts.PawnStartRanks[pl] == (mayPlace & 0x70) && g.Board[mayPlace] == 1 + colorOffset)
 							{
 								from = mayPlace;
 							}
@@ -552,7 +552,7 @@ namespace Rendario.Chess.Gamer
 
 						if ((from & 0x88) == 0)
 						{
-							if ((to & 0x70) != GeneratorConsts.PPSquares[pl])
+							if ((to & 0x70) != GeneratorConsts.PromotionRanks[pl])
 							{
 								if (s.Length == 2)
 								{
@@ -586,21 +586,21 @@ namespace Rendario.Chess.Gamer
 						to = Char.ToUpper(s[1]) - 'A';
 						if (s.Length == 2)
 						{
-							from = GeneratorConsts.Step2Squares[pl] + to - ch;		// down a bit
+							from = GeneratorConsts.PawnStartRanks[pl] + to - ch;		// down a bit
 
 							ch = ch + GeneratorConsts.PawnDir[pl];				// calculating "go on" for white and black  
 							for (int i = 1; i <= 6; i++)
 							{		// only first square for attack, only 8 for 
 								if (g.Board[from] == pc2)
 								{
-									int zto = from + ch;
-									pc1 = g.Board[zto];				// trying mask attack
-									if ((zto == g.EnPassant) || (pc1 != 0 && (pc1 >> 4) != g.Player))
+									int target = from + ch;
+									pc1 = g.Board[target];				// trying mask attack
+									if ((target == g.EnPassant) || (pc1 != 0 && (pc1 >> 4) != g.Player))
 									{	// pseudo-attacked = prepare or approve MV
 										if (err != 0)
 										{
 											err = ErrorType.Ok;
-											mv = g.FormMove(pc, (byte)from, (byte)zto);
+											mv = g.FormMove(pc, (byte)from, (byte)target);
 										}
 										else
 										{
@@ -617,7 +617,7 @@ namespace Rendario.Chess.Gamer
 							ch = ch + GeneratorConsts.PawnDir[pl];				// calculating "go on" for white and black  
 							if (nbrqStr.IndexOf(s[s.Length - 1]) != -1)
 							{
-								to = to + GeneratorConsts.PPSquares[pl];
+								to = to + GeneratorConsts.PromotionRanks[pl];
 							}
 							else if (s[2] >= '1' && s[2] <= '8')
 							{	// perhaps there are only digit left!
@@ -679,8 +679,8 @@ namespace Rendario.Chess.Gamer
 
 			string restr = s.Substring(1, s.Length - 3);
 
-			bool[] frx = new bool[] { true, true, true, true, true, true, true, true }; //x
-			bool[] fry = new bool[] { true, true, true, true, true, true, true, true }; //y
+			bool[] fileAllowed = new bool[] { true, true, true, true, true, true, true, true }; //x
+			bool[] rankAllowed = new bool[] { true, true, true, true, true, true, true, true }; //y
 
 			switch (restr.Length)
 			{
@@ -690,17 +690,17 @@ namespace Rendario.Chess.Gamer
 					if (Utils.In18(restr[0]))
 					{
 						for (int o = 0; o < 8; o++)
-							fry[o] = false;
+							rankAllowed[o] = false;
 
-						fry[restr[0] - '1'] = true;
+						rankAllowed[restr[0] - '1'] = true;
 					}
 					else
 					{
 						if (Utils.InAH(restr[0]))
 						{
 							for (int o = 0; o < 8; o++)
-								frx[o] = false;
-							frx[Char.ToUpper(restr[0]) - 'A'] = true;
+								fileAllowed[o] = false;
+							fileAllowed[Char.ToUpper(restr[0]) - 'A'] = true;
 						}
 						else
 						{
@@ -712,13 +712,13 @@ namespace Rendario.Chess.Gamer
 					if (Utils.InAH(restr[0]))
 					{
 						for (int o = 0; o < 8; o++)
-							frx[o] = false;
-						frx[Char.ToUpper(restr[0]) - 'A'] = true;
+							fileAllowed[o] = false;
+						fileAllowed[Char.ToUpper(restr[0]) - 'A'] = true;
 						if (Utils.In18(restr[1]))
 						{
 							for (int o = 0; o < 8; o++)
-								fry[o] = false;
-							fry[restr[1] - '1'] = true;
+								rankAllowed[o] = false;
+							rankAllowed[restr[1] - '1'] = true;
 						}
 						else
 						{
@@ -754,7 +754,7 @@ namespace Rendario.Chess.Gamer
 					// for this stage > PseudoMoves;
 					int rlx = to - from & 0xff;				// index for PGNSTable, 0..255
 					GeneratorConsts.AttackRec at = (GeneratorConsts.AttackRec)GeneratorConsts.AttackTab[rlx];
-					if (at != null && frx[from & 7] && fry[from >> 4] && at.PieceSet[pc2])
+					if (at != null && fileAllowed[from & 7] && rankAllowed[from >> 4] && at.PieceSet[pc2])
 					{
 						ch = at.Step;						// pseudo (dir) movement written!
 						int j2 = from + ch;				// exclujd begining

@@ -15,8 +15,7 @@ namespace Rendario.Chess.Gamer
 		/// <param name="str"> "Qe3e5" style strings</param>
 		public RMove(string str)
 		{
-			byte figure = (byte)((byte)Figures.Codes[str[0]] & 0x0F);
-			this.figure = figure;
+			this.figure = (byte)((byte)Figures.Codes[str[0]] & 0x0F);
 			this.target = 0;
 
 			from = Utils.LetterDigitToByte(str[1], str[2]);
@@ -40,10 +39,8 @@ namespace Rendario.Chess.Gamer
 					fromDigit = (char)('1' + from / 16),
 					toLetter = (char)('a' + to % 16),
 					toDigit = (char)('1' + to / 16);
-				string rMove = String.Format("{0}{1}{2}{3}{4}",
+				return String.Format("{0}{1}{2}{3}{4}",
 					fg, fromLetter, fromDigit, toLetter, toDigit);
-
-				return rMove;
 			}
 		}
 	}

@@ -309,7 +309,7 @@ namespace Rendario.Chess.Gamer
 		{
 			get
 			{
-				if ((object)this.fields[0] is UnknownTCField)
+				if (this.fields[0] is UnknownTCField)
 					return true;
 				else 
 					return false;
@@ -418,11 +418,11 @@ namespace Rendario.Chess.Gamer
 				if (this.fields[i]==null)
 					return false;
 
-				if ((object)this.fields[i] is UnknownTCField) presentUnknown=true;
-				if ((object)this.fields[i] is NotUsedTCField) presentNotUsed=true;
-				if ((object)this.fields[i] is SandClockTCField) presentSandClock=true;
-				if ((object)this.fields[i] is SuddenDeathTCField) presentSuddenDeath++;
-				if ((object)this.fields[i] is IncrementalTCField) presentIncremental++;
+				if (this.fields[i] is UnknownTCField) presentUnknown=true;
+				if (this.fields[i] is NotUsedTCField) presentNotUsed=true;
+				if (this.fields[i] is SandClockTCField) presentSandClock=true;
+				if (this.fields[i] is SuddenDeathTCField) presentSuddenDeath++;
+				if (this.fields[i] is IncrementalTCField) presentIncremental++;
 			}
 
 			if (presentUnknown || presentNotUsed || presentSandClock)
@@ -436,7 +436,7 @@ namespace Rendario.Chess.Gamer
 			if (presentSuddenDeath+presentIncremental>1)
 				return false;
 
-			if ((object)this.fields[this.fields.Length-1] is MovesInTimeTCField)
+			if (this.fields[this.fields.Length-1] is MovesInTimeTCField)
 				return false;
 
 			return true;
