@@ -152,7 +152,7 @@ namespace Rendario.Chess.PocketChessPlanet
 
 		private Options options;
 		private bool DEBUG = false;
-		private string str_Id = "";
+		private string debugChallengeId = "";
 
 		protected override void Dispose(bool disposing)
 		{
@@ -1918,14 +1918,14 @@ namespace Rendario.Chess.PocketChessPlanet
 
 			if(login == "0test" && DEBUG)
 			{
-				str_Id = id;
+				debugChallengeId = id;
 				MessageBox.Show("id = " + id);
 			}
 		}
 
 		private void RemoveChallenge(string id)
 		{
-			if(id == str_Id && DEBUG)
+			if(id == debugChallengeId && DEBUG)
 			{
 				MessageBox.Show("Remove message: " + id);
 			}

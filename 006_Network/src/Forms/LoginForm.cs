@@ -24,13 +24,13 @@ namespace Rendario.Chess.PocketChessPlanet
       registerForm = new RegisterForm();
       progressTimer = new System.Windows.Forms.Timer();
       progressTimer.Interval = 50;
-      progressTimer.Tick += new System.EventHandler(progessTimer_Tick);
+      progressTimer.Tick += new System.EventHandler(progressTimer_Tick);
       this.client = client;
     }
 
     #endregion
 
-    private void progessTimer_Tick(object sender, EventArgs e)
+    private void progressTimer_Tick(object sender, EventArgs e)
     {
       // отображение "мигающей" картинки
       if (progressBar.Value % 10 == 0 && progressBar.Value != 100)

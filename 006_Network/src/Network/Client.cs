@@ -8,7 +8,7 @@ namespace Rendario.Chess.PocketChessPlanet
 	{
 		public event MessageReceived OnMessageReceived;
 		public event SocketFailed OnSocketFailed;
-		public event SocketDisconnected OnSocketConnected;
+		public event SocketConnected OnSocketConnected;
 		public event SocketDisconnected OnSocketDisconnected;
 
 		private string ip;

@@ -46,9 +46,9 @@ namespace Rendario.Chess.PocketChessPlanet
 			{
 				string message = GetXMLBody();
 
-				int len = System.Text.Encoding.UTF8.GetByteCount( message );
+				int len = Encoding.UTF8.GetByteCount( message );
 				byte[] result = new byte[len + 1];
-				System.Text.Encoding.UTF8.GetBytes( message, 0, message.Length, result, 0 );
+				Encoding.UTF8.GetBytes( message, 0, message.Length, result, 0 );
 				result[len] = 0;
 
 				return result;

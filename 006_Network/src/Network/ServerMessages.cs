@@ -24,8 +24,6 @@ namespace Rendario.Chess.PocketChessPlanet
 			if( utfBytes == null || length == 0 || utfBytes.Length == 0 )
 				return null;
 			
-			string sTest = Encoding.UTF8.GetString( utfBytes, offset, length );
-
 			byte[] newBytes = new byte[ headerUTF8Bytes.Length + length ];
 			Array.Copy( headerUTF8Bytes, 0, newBytes, 0, headerUTF8Bytes.Length );
 			Array.Copy( utfBytes, offset, newBytes, headerUTF8Bytes.Length, length );
@@ -38,7 +36,6 @@ namespace Rendario.Chess.PocketChessPlanet
 				doc.Load( stream );
 				XmlNodeList list = doc.GetElementsByTagName( "*" );
 				XmlNode node = list[0];
-				string elementName = node.Name.ToLower();
 				if( node.ChildNodes.Count == 0 )
 					return new IncomingMessage( node );
 				else
